@@ -1,0 +1,16 @@
+namespace TorvoNex.Core.Data
+{
+    public enum PacketType
+    {
+        /// <summary>
+        /// The five Wss kinds cover one connection's lifecycle and traffic; two cover HTTP.
+        /// </summary>
+        WssSent,
+        WssReceived,
+        WssCreated,
+        WssClosed,
+        WssError,
+        HttpRequest,
+        HttpResponse
+    }
+}

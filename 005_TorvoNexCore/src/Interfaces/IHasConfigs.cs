@@ -1,0 +1,3 @@
+namespace TorvoNex.Core.Interfaces
+{public interface IHasConfigs
+{string Name { get; }bool Save();bool Load();}}
