@@ -122,6 +122,7 @@ public class UpdateForm : Form
         _btnCancel.FlatAppearance.BorderColor = Color.FromArgb(51, 65, 85);
         _btnCancel.Click += (_, _) =>
         {
+            if (_btnCancel.Text == "Close") { Close(); return; }
             if (!_cts.IsCancellationRequested)
             {
                 _cts.Cancel();

@@ -254,7 +254,7 @@ public class UpdateManager
         {
             await Task.Run(() =>
             {
-                ZipFile.ExtractToDirectory(packagePath, stagingDir, true);
+                ZipFile.ExtractToDirectory(packagePath, stagingDir);
             }, ct);
 
             // d. Copy files to the target directory
