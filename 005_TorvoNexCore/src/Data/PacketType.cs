@@ -7,7 +7,7 @@ namespace TorvoNex.Core.Data
         /// </summary>
         WssSent,
         WssReceived,
-        WssCreated,
+        WssHandshake,
         WssClosed,
         WssError,
         HttpRequest,
