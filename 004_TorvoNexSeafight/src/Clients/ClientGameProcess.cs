@@ -89,7 +89,7 @@ public class ClientGameProcess : IDisposable
             var startInfo = new ProcessStartInfo
             {
                 FileName              = exePath,
-                Arguments             = $"-userDir {dataArg} -senderPort {senderPort} -receiverPort {receiverPort}",
+                Arguments             = $"-userDir \"{dataArg}\" -senderPort {senderPort} -receiverPort {receiverPort}",
                 WindowStyle           = hideWindowAtStart ? ProcessWindowStyle.Minimized : ProcessWindowStyle.Normal,
                 EnvironmentVariables  =
                 {
@@ -120,7 +120,8 @@ public class ClientGameProcess : IDisposable
             };
 
             // WaitForInputIdle(): wait for GLClient.exe to create its message loop.
-            if (!Process.WaitForInputIdle())
+            // Only Windows has an input-idle state; elsewhere WaitForInputIdle always throws.
+            if (OperatingSystem.IsWindows() && !Process.WaitForInputIdle())
             {
                 // Only logged. A false result does not fail the launch, and the delayed hide below
                 // still runs.

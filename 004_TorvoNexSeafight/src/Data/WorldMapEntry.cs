@@ -42,9 +42,16 @@ public class WorldMapEntry
     public bool IsRagnarok { get; set; }
 
     /// <summary>
-    /// Whether this cell is the Divine Haven&mdash;a Ragnarok outpost that is also a Safe Haven.
+    /// Whether this cell is a Divine Haven: any cell of the Aanuun's Ward region, or the Deep Haven
+    /// arrival. Exact, case-sensitive region match, so safe havens placed in Aanuun's Ward, such as
+    /// Port Failure, also count.
     /// </summary>
-    public bool IsDivineHaven => IsRagnarok && IsSafeHaven;
+    public bool IsDivineHaven => Region is "Aanuun's Ward" || Name == DeepHavenArrival;
+
+    /// <summary>
+    /// Name of the Deep Haven arrival map.
+    /// </summary>
+    public static readonly string DeepHavenArrival = "DH-1";
 
     /// <summary>
     /// Whether this cell is the Atlantis portal.

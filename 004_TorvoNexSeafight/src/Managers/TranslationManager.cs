@@ -34,7 +34,7 @@ public class TranslationManager
 	private readonly ConcurrentDictionary<string, string> _translations = new();
 
 	// Regex patterns for translation parameter resolution
-	private static readonly Regex _referenceRegex = new Regex(@"\{%(@[^%]+)%\}", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+	private static readonly Regex _referenceRegex = new Regex(@"\{%@([^%]+)%\}", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 	/// <summary>
 	/// \d+ is greedy, so "%12" is parameter 12, never parameter 1 followed by "2". "%@" never
 	/// matches here because '@' is not a digit.
