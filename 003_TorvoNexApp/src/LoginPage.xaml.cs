@@ -213,8 +213,8 @@ namespace TorvoNex.App
             {
                 var appVersion = AppUpdateService.GetCurrentVersion();
                 
-                // Fixed Web Server URL (Mandatory API connection)
-                string serverUrl = "https://portal.example";
+                // Web server URL (mandatory API connection): the portal setting, ApiConfig.HeartbeatServer
+                string serverUrl = TorvoNex.Core.ApiConfig.HeartbeatServer;
                 AuthService.Instance.BaseUrl = serverUrl;
 
                 AppConsole.Log($"Authenticating '{username}' with web server {serverUrl}...", "INFO");
@@ -436,7 +436,7 @@ namespace TorvoNex.App
                 {
                     try
                     {
-                        await Windows.System.Launcher.LaunchUriAsync(new Uri("https://portal.example/dashboard"));
+                        await Windows.System.Launcher.LaunchUriAsync(new Uri(TorvoNex.Core.ApiConfig.HeartbeatServer + "/dashboard"));
                     }
                     catch { }
                 };

@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.Json.Serialization;
-using TorvoNex.App.Services;
 using TorvoNex.Core;
-using TorvoNex.Core.Api;
 using TorvoNex.Core.Data;
 using TorvoNex.Core.Services;
-using TorvoNex.Seafight.Api;
-using TorvoNex.Seafight.Api.Emulator;
-using TorvoNex.Seafight.Models;
-using TorvoNex.Seafight.Services;
-using Microsoft.UI.Dispatching;
 using Microsoft.Win32.SafeHandles;
 
 namespace TorvoNex.App.Managers
@@ -229,6 +225,108 @@ namespace TorvoNex.App.Managers
             // The config is the same instance that was passed in, so edits made through the item
             // change that object.
             Config = config;
+        }
+    }
+
+    public enum AutomationStatus
+    {
+        Disabled,
+        OnlineRunning,
+        HeadingToSafeHaven,
+        OfflineResting,
+        LoggingIn
+    }
+
+    /// <summary>
+    /// The account automation settings: AutomationGlobalConfig, kept in Automation.json beside
+    /// Accounts.json through ConfigFile, and one AccountAutomationItem per saved account. It only
+    /// stores the settings; nothing runs their session/break cycle.
+    /// </summary>
+    public class AutomationManager
+    {
+        private static readonly JsonSerializerOptions JsonOptions = new() { WriteIndented = true };
+        private static AutomationManager? _instance;
+
+        public static AutomationManager Instance => _instance ??= new AutomationManager(
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorvoNex", "Configs"));
+
+        private readonly string _configPath, _accountsPath;
+
+        public AutomationGlobalConfig Config { get; private set; } = new();
+
+        public ObservableCollection<AccountAutomationItem> Items { get; } = new();
+
+        /// <param name="configDirectory">The folder holding Accounts.json; Automation.json is kept there too.</param>
+        public AutomationManager(string configDirectory)
+        {
+            _configPath = Path.Combine(configDirectory, "Automation.json");
+            _accountsPath = Path.Combine(configDirectory, "Accounts.json");
+            Load();
+        }
+
+        /// <summary>Reads the settings (defaults when missing or unreadable) and builds an item per saved account.</summary>
+        public void Load()
+        {
+            Config = Read<AutomationGlobalConfig>(_configPath) ?? new AutomationGlobalConfig();
+            Items.Clear();
+            foreach (AccountInfo account in Read<List<AccountInfo>>(_accountsPath) ?? new List<AccountInfo>())
+                Items.Add(new AccountAutomationItem(account, ConfigOf(account.Name)));
+        }
+
+        public bool Save()
+        {
+            try
+            {
+                ConfigFile.WriteAllText(_configPath, JsonSerializer.Serialize(Config, JsonOptions));
+                return true;
+            }
+            catch (Exception ex)
+            {
+                AppConsole.Warn(ex, $"Automation settings could not be saved: {ex.Message}", "AUTOMATION");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// An edited account keeps its automation settings under its new name (an entry left under
+        /// that name by an earlier account gives way), and its item is rebuilt around the new
+        /// account, since the item's Account cannot be replaced. Saved at once.
+        /// </summary>
+        public void UpdateAccount(string oldName, AccountInfo account)
+        {
+            AccountAutomationConfig config = ConfigOf(oldName);
+            Config.Accounts.RemoveAll(c => c != config && c.AccountName == account.Name);
+            config.AccountName = account.Name;
+            var item = new AccountAutomationItem(account, config);
+            int index = Items.ToList().FindIndex(i => i.Account.Name == oldName);
+            if (index >= 0) Items[index] = item;
+            else Items.Add(item);
+            Save();
+        }
+
+        private AccountAutomationConfig ConfigOf(string accountName)
+        {
+            AccountAutomationConfig? config = Config.Accounts.FirstOrDefault(c => c.AccountName == accountName);
+            if (config == null)
+            {
+                config = new AccountAutomationConfig { AccountName = accountName };
+                Config.Accounts.Add(config);
+            }
+            return config;
+        }
+
+        private static T? Read<T>(string path) where T : class
+        {
+            if (!File.Exists(path)) return null;
+            try
+            {
+                return JsonSerializer.Deserialize<T>(ConfigFile.ReadAllText(path));
+            }
+            catch (Exception ex)
+            {
+                AppConsole.Warn(ex, $"Unreadable file, using defaults: {path}", "AUTOMATION");
+                return null;
+            }
         }
     }
 }

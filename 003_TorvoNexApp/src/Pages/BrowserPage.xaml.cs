@@ -11,11 +11,9 @@ using System.Collections.Concurrent;
 using TorvoNex.App.Managers;
 using TorvoNex.Core.Data;
 using TorvoNex.Core.Extensions;
-using TorvoNex.Core.Requests;
 using TorvoNex.Core.Services;
 using TorvoNex.Seafight.Clients;
 
-using TorvoNex.App.Windows;
 
 namespace TorvoNex.App.Pages
 {
@@ -417,6 +415,9 @@ namespace TorvoNex.App.Pages
                 // The user agent is set before the first navigation so that navigation already
                 // uses it.
                 sender.CoreWebView2.Settings.UserAgent = App.UserAgent;
+                // DevTools and the right-click menu that opens them follow the DevToolsEnabled setting.
+                sender.CoreWebView2.Settings.AreDevToolsEnabled = SettingsManager.Current.DevToolsEnabled;
+                sender.CoreWebView2.Settings.AreDefaultContextMenusEnabled = SettingsManager.Current.DevToolsEnabled;
 
                 // Clear session cookies and browsing data for this profile on startup
                 try
@@ -505,7 +506,7 @@ namespace TorvoNex.App.Pages
                 System.IO.Directory.CreateDirectory(userDataFolder);
 
                 // An empty browser folder means the installed WebView2 runtime is used.
-                var environment = await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateWithOptionsAsync("", userDataFolder);
+                var environment = await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateWithOptionsAsync("", userDataFolder, new Microsoft.Web.WebView2.Core.CoreWebView2EnvironmentOptions());
                 _accountEnvironments[accountName] = environment;
 
                 AppConsole.Ok($"[BrowserPage] CoreWebView2Environment created successfully for '{accountName}'.", "BROWSER");

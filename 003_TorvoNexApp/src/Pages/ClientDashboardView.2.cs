@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using TorvoNex.App.Managers;
 using TorvoNex.Core;
-using TorvoNex.Core.Requests;
 using TorvoNex.Seafight.Clients;
-using TorvoNex.Seafight.Consts;
 using TorvoNex.Seafight.Enums;
 using TorvoNex.Seafight.Managers;
 using TorvoNex.Seafight.Stubs;
@@ -43,7 +45,7 @@ public sealed partial class ClientDashboardView : Grid
         }
 
         var harpoons = new List<ActionComboItem>();
-        if (_client.Inventory.TryGetValue(InventoryItemTypes.HARPOON, out ConcurrentDictionary<int, long>? harpoonInventory))
+        if (_client.Inventory.TryGetValue(InventoryItemTypes.HARPOONS, out ConcurrentDictionary<int, long>? harpoonInventory))
         {
             foreach (var kvp in harpoonInventory)
             {
@@ -128,24 +130,24 @@ public sealed partial class ClientDashboardView : Grid
         {
             HorizontalAlignment = HorizontalAlignment.Left
         };
-        foreach (MapLayers layer in (MapLayers[]) [MapLayers.Top, MapLayers.Middle, MapLayers.Bottom])
+        foreach (MapLayers layer in (MapLayers[]) [MapLayers.Surface, MapLayers.Atlantis, MapLayers.Ragnarok])
         {
             var item = new SelectorBarItem { Text = TargetLayerName(layer), Tag = layer };
             _targetLayerItems.Add(item);
             bar.Items.Add(item);
         }
-        // The Top layer starts selected.
+        // The Surface layer starts selected.
         bar.SelectedItem = bar.Items[0];
         return bar;
     }
 
     /// <summary>
-    /// The middle layer lists torpedoes in this column; other layers list ammo.
+    /// The Atlantis layer lists torpedoes in this column; other layers list ammo.
     /// </summary>
     private string NpcAmmoColumnHeader() =>
-        _npcLayer == MapLayers.Middle ? LocalizationManager.GetString("Npc_ColTorpedoes", "Torpidolar") : LocalizationManager.GetString("Npc_ColAmmo", "Gülle Tipi");
+        _npcLayer == MapLayers.Atlantis ? LocalizationManager.GetString("Npc_ColTorpedoes", "Torpidolar") : LocalizationManager.GetString("Npc_ColAmmo", "Gülle Tipi");
 
-    private string TorpedoName(int torpedoId) => _client.TranslationManager.GetItemTranslation(InventoryItemTypes.TORPEDO, torpedoId);
+    private string TorpedoName(int torpedoId) => _client.TranslationManager.GetItemTranslation(InventoryItemTypes.TORPEDOES, torpedoId);
 
     /// <summary>
     /// Saldırı loadout'unun açık torpido yuvalarını gösterir.
@@ -170,7 +172,7 @@ public sealed partial class ClientDashboardView : Grid
         });
 
         var torpedoOptions = new List<ActionComboItem>();
-        if (_client.Inventory.TryGetValue(InventoryItemTypes.TORPEDO, out ConcurrentDictionary<int, long>? torpedoInventory))
+        if (_client.Inventory.TryGetValue(InventoryItemTypes.TORPEDOES, out ConcurrentDictionary<int, long>? torpedoInventory))
         {
             torpedoOptions.AddRange(torpedoInventory
                 .Where(kvp => kvp.Value > 0)

@@ -1,4 +1,4 @@
-using TorvoNex.App.Core;
+using TorvoNex.App.Helpers;
 using TorvoNex.App.Managers;
 using TorvoNex.App.Services;
 using Microsoft.UI;
@@ -7,8 +7,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Documents;
 using Microsoft.UI.Xaml.Media;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

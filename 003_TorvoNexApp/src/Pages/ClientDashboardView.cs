@@ -1,5 +1,3 @@
-using TorvoNex.Seafight;
-using TorvoNex.Seafight.Maps;
 using Microsoft.UI;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;

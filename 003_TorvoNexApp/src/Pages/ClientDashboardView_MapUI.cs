@@ -11,7 +11,6 @@ using TorvoNex.App.Managers;
 using TorvoNex.Seafight.Data;
 using TorvoNex.Seafight.Enums;
 using TorvoNex.Seafight.Stubs;
-using TorvoNex.Seafight.Data.Actions;
 using TorvoNex.Seafight.Messages.Custom;
 using Windows.UI;
 
@@ -403,7 +402,7 @@ namespace TorvoNex.App.Pages
                     string runtimeNameStr = (resolvedRuntimeName != null && !string.Equals(resolvedRuntimeName, mapEntry.Name, StringComparison.OrdinalIgnoreCase)) 
                         ? $" [{resolvedRuntimeName}]" 
                         : "";
-                    string zoneInfo = (cellData != null && !string.IsNullOrWhiteSpace(cellData.zone)) ? $" [{cellData.zone}]" : "";
+                    string zoneInfo = cellData != null ? $" [{cellData.zone}]" : "";
 
                     string itemInfo = (cellData != null && cellData.requiredItemAmount > 0)
                         ? string.Format(LocalizationManager.GetString("Map_RequiredItem", "\n🔑 Gerekli Eşya: {0} #{1} x{2}"), cellData.requiredItem.Type, cellData.requiredItem.Id, cellData.requiredItemAmount)
@@ -412,7 +411,7 @@ namespace TorvoNex.App.Pages
                     // An amount above zero is not enough to count as an item lock. The item also
                     // needs a non-empty type or a positive id. The tooltip item line, however,
                     // only needs the amount.
-                    bool hasRealItemReq = cellData != null && cellData.requiredItemAmount > 0 && (cellData.requiredItem.Type != DefaultItemTypes.Empty || cellData.requiredItem.Id > 0);
+                    bool hasRealItemReq = cellData != null && cellData.requiredItemAmount > 0 && (cellData.requiredItem.Type != DefaultItemTypes.NONE || cellData.requiredItem.Id > 0);
 
                     string lockInfo = "";
                     if (!isAccessible)

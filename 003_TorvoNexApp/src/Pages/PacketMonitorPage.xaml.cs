@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Text;
 using System.Text.Json;
@@ -22,13 +23,33 @@ public sealed partial class PacketMonitorPage : Page
     {
         InitializeComponent();
 
-        // Disable capturing by default when monitor page is active to avoid general log stream spam
-        PacketMonitorService.Instance.IsCapturing = false;
-
+        // Capture is switched by PacketSnifferEnabled (SettingsManager.Apply) and the pause button.
         PacketListView.ItemsSource = _displayPackets;
+        Loaded += Page_Loaded;
+        Unloaded += Page_Unloaded;
 
         UpdateLocalization();
         LocalizationManager.LanguageChanged += (s, e) => UpdateLocalization();
+    }
+
+    /// <summary>
+    /// The list is rebuilt on each visit, so packets captured while away show, and the service's
+    /// events are followed only while the page is shown.
+    /// </summary>
+    private void Page_Loaded(object sender, RoutedEventArgs e)
+    {
+        _displayPackets.Clear();
+        LoadExistingPackets();
+        PacketMonitorService.Instance.PacketCaptured += OnPacketCaptured;
+        PacketMonitorService.Instance.Cleared += OnCleared;
+        // The capture switch may have been changed in Settings meanwhile.
+        UpdateLocalization();
+    }
+
+    private void Page_Unloaded(object sender, RoutedEventArgs e)
+    {
+        PacketMonitorService.Instance.PacketCaptured -= OnPacketCaptured;
+        PacketMonitorService.Instance.Cleared -= OnCleared;
     }
 
     private void UpdateLocalization()
@@ -50,6 +71,7 @@ public sealed partial class PacketMonitorPage : Page
         // The button label follows the current capture state, so a language switch does not reset
         // it.
         PauseResumeText.Text = isCapturing ? LocalizationManager.GetString("Packet_Pause", "Duraklat") : LocalizationManager.GetString("Packet_Resume", "Devam Et");
+        PauseResumeIcon.Glyph = isCapturing ? "\uE103" : "\uE102";
 
         ColTimeText.Text = LocalizationManager.GetString("Packet_ColTime", "Zaman");
         ColTypeText.Text = LocalizationManager.GetString("Packet_ColType", "Tür");
@@ -65,10 +87,7 @@ public sealed partial class PacketMonitorPage : Page
         PayloadTextBox.PlaceholderText = LocalizationManager.GetString("Packet_PayloadPlaceholder", "Detayları görüntülemek için yukarıdan bir paket seçin...");
         HexDumpTextBox.PlaceholderText = LocalizationManager.GetString("Packet_HexPlaceholder", "İkili / içerik verisi yok...");
 
-        MetaIdText.Text = LocalizationManager.GetString("Packet_MetaId", "Paket ID") + ": -";
-        MetaTimestampText.Text = LocalizationManager.GetString("Packet_MetaTimestamp", "Zaman Damgası") + ": -";
-        MetaTypeText.Text = LocalizationManager.GetString("Packet_ColType", "Tür") + ": -";
-        MetaSizeText.Text = LocalizationManager.GetString("Packet_ColSize", "Boyut") + ": -";
+        ShowMetadata(PacketListView.SelectedItem as PacketLogEntry);
 
         UpdateStatus();
     }
@@ -121,6 +140,7 @@ public sealed partial class PacketMonitorPage : Page
             _displayPackets.Clear();
             PayloadTextBox.Text = string.Empty;
             HexDumpTextBox.Text = string.Empty;
+            ShowMetadata(null);
             UpdateStatus();
         });
     }
@@ -271,6 +291,17 @@ public sealed partial class PacketMonitorPage : Page
         // Hex Dump
         byte[] bytes = Encoding.UTF8.GetBytes(entry.Payload ?? string.Empty);
         HexDumpTextBox.Text = GenerateHexDump(bytes);
+        ShowMetadata(entry);
+    }
+
+    /// <summary>Fills the metadata pivot from entry, or "-" throughout when it is null.</summary>
+    private void ShowMetadata(PacketLogEntry? entry)
+    {
+        MetaIdText.Text = LocalizationManager.GetString("Packet_MetaId", "Paket ID") + ": " + (entry?.Id.ToString() ?? "-");
+        MetaTimestampText.Text = LocalizationManager.GetString("Packet_MetaTimestamp", "Zaman Damgası") + ": " + (entry?.Timestamp.ToString("yyyy-MM-dd HH:mm:ss.fff") ?? "-");
+        MetaTypeText.Text = LocalizationManager.GetString("Packet_ColType", "Tür") + ": " + (entry?.TypeDisplay ?? "-");
+        MetaUrlText.Text = LocalizationManager.GetString("Packet_ColEndpoint", "Uç Nokta / URL") + ": " + (entry?.Url ?? "-");
+        MetaSizeText.Text = LocalizationManager.GetString("Packet_ColSize", "Boyut") + ": " + (entry?.SizeDisplay ?? "-");
     }
 
     /// <summary>

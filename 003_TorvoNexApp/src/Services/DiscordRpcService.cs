@@ -18,8 +18,6 @@ namespace TorvoNex.App.Services
     /// </summary>
     public sealed class DiscordRpcService : IDisposable
     {
-        private const string DiscordApplicationId = "YOUR_DISCORD_APPLICATION_ID";
-
         /// <summary>
         /// Lazy with default settings is thread-safe, so every caller gets the same single
         /// instance.
@@ -128,7 +126,7 @@ namespace TorvoNex.App.Services
                 // StopInternal nulls it, so a restart after disabling builds a fresh client.
                 if (_rpcClient is null || _rpcClient.IsDisposed)
                 {
-                    _rpcClient = new DiscordRpcClient(DiscordApplicationId)
+                    _rpcClient = new DiscordRpcClient(DiscordRpcConstants.ApplicationId)
                     {
                         Logger = new ConsoleLogger { Level = LogLevel.Warning }
                     };
@@ -143,9 +141,14 @@ namespace TorvoNex.App.Services
                         AppConsole.Warn($"[DiscordRPC] RPC Error ({msg.Code}): {msg.Message}", "WARN");
                     };
 
-                    // Silence connection error logs entirely to prevent log spam when Discord is closed
+                    // The client keeps retrying while Discord is closed; only the first failure is
+                    // logged, to prevent log spam.
+                    bool failureLogged = false;
                     _rpcClient.OnConnectionFailed += (sender, msg) =>
                     {
+                        if (failureLogged) return;
+                        failureLogged = true;
+                        AppConsole.Log("[DiscordRPC] No Discord client found; presence stays disconnected until Discord runs.", "INFO");
                     };
 
                     // Taken once per new client and reused by every update, so Discord's elapsed

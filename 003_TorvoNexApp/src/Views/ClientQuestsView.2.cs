@@ -1,9 +1,7 @@
 using TorvoNex.Seafight.Data;
 using TorvoNex.App.Helpers;
-using TorvoNex.App.Controls;
 using System.Linq;
 using TorvoNex.Seafight.Clients;
-using TorvoNex.Seafight.Pathfinding;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

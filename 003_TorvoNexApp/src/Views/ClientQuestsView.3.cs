@@ -1,4 +1,3 @@
-using TorvoNex.Core.Services.Settings;
 using TorvoNex.Seafight.Data;
 using TorvoNex.Seafight.Enums;
 using TorvoNex.Seafight.Managers;
@@ -51,14 +50,14 @@ public sealed partial class ClientQuestsView : Grid
             allItems.Add(new QuestListItem(auto.QuestId, name, null, auto));
         }
 
-        // Filter 1 keeps only quests the snapshot knows, which drops automation-only rows. Filter
-        // 2 matches the trimmed search against id or name, and with any other filter the search
-        // text is ignored. Automated rows come first in automation-list order, then by state
+        // Each filter keeps what its label says: 1 acceptable, 2 in progress, 3 ready to redeem,
+        // 4 automated; 0 keeps all. The trimmed search matches id or name under every filter.
+        // Automated rows come first in automation-list order, then by state
         // (ready, active, available, other), then by id. For example, an unautomated Active quest
         // 5 sorts after an unautomated Ready quest 9.
         var items = allItems
-            .Where(q => Filter.SelectedIndex != 1 || q.Quest is not null)
-            .Where(q => Filter.SelectedIndex != 2 || QuestId(q).Contains(_search.Text.Trim(), StringComparison.OrdinalIgnoreCase) || q.Name.Contains(_search.Text.Trim(), StringComparison.OrdinalIgnoreCase))
+            .Where(q => _filter.SelectedIndex switch { 1 => q.Quest?.State == QuestStates.Available, 2 => q.Quest?.State == QuestStates.Active, 3 => q.Quest?.State is QuestStates.Completed or QuestStates.ReadyToComplete, 4 => q.Automation is not null, _ => true })
+            .Where(q => QuestId(q).Contains(_search.Text.Trim(), StringComparison.OrdinalIgnoreCase) || q.Name.Contains(_search.Text.Trim(), StringComparison.OrdinalIgnoreCase))
             .OrderBy(item => item.Automation is null ? 1 : 0)
             .ThenBy(item => item.Automation is null ? 0 : automations.IndexOf(item.Automation))
             .ThenBy(item => item.Quest?.State switch { QuestStates.Completed or QuestStates.ReadyToComplete => 0, QuestStates.Active => 1, QuestStates.Available => 2, _ => 3 })
@@ -139,7 +138,7 @@ public sealed partial class ClientQuestsView : Grid
                         row.AutomationBadgeText.Text = blocked is null ? (a.IsDaily ? L("Quests_Badge_AutoDaily", "Oto · Günlük") : L("Quests_Badge_Auto", "Oto")) : Lf("Quests_Badge_AutoBlocked", "Oto · {0}", blocked.Value.Short);
                         row.AutomationBadgeText.Foreground = Brush(blocked?.TextKey ?? "AccentTextFillColorPrimaryBrush");
                         row.AutomationBadge.Background = Brush(blocked?.BackgroundKey ?? "AccentFillColorTertiaryBrush");
-                        row.TargetText.Text = $"📍 {(a.GiverMapMode == QuestGiverMapMode.DivineHaven ? L("Quests_Giver_DivineHavenShort", "Divine Haven (ROK)") : a.GiverMapMode == QuestGiverMapMode.Specific && a.TargetMapId > 0 ? MapPicker.MapLabel(a.TargetMapId) : L("Quests_Giver_Auto", "Otomatik (Minimap)"))}  ·  👤 {a.TargetNpcName}";
+                        row.TargetText.Text = $"📍 {(a.GiverMapMode == QuestGiverMapMode.DivineHaven ? L("Quests_Giver_DivineHavenShort", "Divine Haven (ROK)") : a.GiverMapMode == QuestGiverMapMode.Manual && a.TargetMapId > 0 ? MapPicker.MapLabel(a.TargetMapId) : L("Quests_Giver_Auto", "Otomatik (Minimap)"))}  ·  👤 {a.TargetNpcName}";
                         row.TargetText.Visibility = Visibility.Visible;
                         row.SubtitleText.Text = item.Quest is not null ? L(a.Status) : $"#{a.QuestId}";
                         row.StateBadgeText.Text = item.Quest is not null ? StateName(item.Quest.State) : L(a.Status);
@@ -344,7 +343,7 @@ public sealed partial class ClientQuestsView : Grid
                     _conditionSignature = conditionSignature;
                     _conditions.Children.Clear();
                     var panel = new StackPanel { Spacing = 6 };
-                    var giverMapLabel = selectedAuto.GiverMapMode == QuestGiverMapMode.DivineHaven ? L("Quests_Giver_DivineHaven", "Divine Haven (ROK Görev Merkezi)") : selectedAuto.GiverMapMode == QuestGiverMapMode.Specific && selectedAuto.TargetMapId > 0 ? MapPicker.MapLabel(selectedAuto.TargetMapId) : L("Quests_Giver_AutoFind", "Otomatik Bul (Minimap)");
+                    var giverMapLabel = selectedAuto.GiverMapMode == QuestGiverMapMode.DivineHaven ? L("Quests_Giver_DivineHaven", "Divine Haven (ROK Görev Merkezi)") : selectedAuto.GiverMapMode == QuestGiverMapMode.Manual && selectedAuto.TargetMapId > 0 ? MapPicker.MapLabel(selectedAuto.TargetMapId) : L("Quests_Giver_AutoFind", "Otomatik Bul (Minimap)");
                     panel.Children.Add(Label(Lf("Quests_Detail_GiverMap", "📍 Görev Veren Haritası: {0}", giverMapLabel), 13, true));
                     panel.Children.Add(Label(Lf("Quests_Detail_GiverNpc", "👤 Görev Veren NPC: {0} (#{1})", selectedAuto.TargetNpcName, selectedAuto.TargetNpcId), 12, false));
                     var executionLabel = selectedAuto.ExecutionMapId is short execId ? MapPicker.MapLabel(execId) : L("Quests_NoTravel", "Yok (intikal edilmez)");

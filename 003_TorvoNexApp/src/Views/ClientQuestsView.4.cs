@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using TorvoNex.Seafight.Clients;
 using TorvoNex.Seafight.Data;
 using TorvoNex.Seafight.Enums;
 using TorvoNex.Seafight.Managers;
@@ -25,8 +26,9 @@ public sealed partial class ClientQuestsView : Grid
     private bool _acceptDialogOpen;
     private bool _removeDialogOpen;
 
-    public ClientQuestsView()
+    public ClientQuestsView(Client client)
     {
+        _client = client;
         RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
         Children.Add(BuildContent());
     }

@@ -1,5 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Globalization;
-using TorvoNex.App.Helpers;
+using System.Linq;
 using TorvoNex.App.Managers;
 using TorvoNex.Seafight.Data;
 using Microsoft.UI;
@@ -33,6 +35,23 @@ public sealed class MapPicker : StackPanel
     private readonly Flyout _flyout;
     private readonly (string Key, string Label)[] _options;
     private IReadOnlyDictionary<short, string> _notes = new Dictionary<short, string>();
+
+    /// <param name="options">Choices shown as buttons above the tiles (key, label), e.g. "automatic".</param>
+    public MapPicker(params (string Key, string Label)[] options)
+    {
+        _options = options;
+        _summary = new TextBlock { TextTrimming = TextTrimming.CharacterEllipsis, VerticalAlignment = VerticalAlignment.Center };
+        _flyout = new Flyout();
+        _flyout.Opening += OnFlyoutOpening;
+        _button = new Button
+        {
+            Content = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { new FontIcon { Glyph = "\uE707", FontSize = 14 }, _summary } },
+            Flyout = _flyout,
+            HorizontalAlignment = HorizontalAlignment.Stretch,
+            HorizontalContentAlignment = HorizontalAlignment.Left
+        };
+        Children.Add(_button);
+    }
 
     public void SetNotes(IReadOnlyDictionary<short, string> notes) => _notes = notes;
 

@@ -13,5 +13,16 @@ public enum QuestConditionTypeIDs
     DELIVERITEM,
     ITEMPOSSESION,
     ITEMEQUIPPED,
-    MAP
+    MAP,
+    CheckMaliciousActionNPC,
+    CheckMaliciousActionDamageNPC,
+    CharacterDied,
+    ReachPosition,
+    FindLocation,
+    VisitMarker,
+    // The quests view's names for the condition types above.
+    KillMonster = KILLMONSTER,
+    KillMonsters = KILLSPECIFICMONSTER,
+    DeliverItems = DELIVERITEM,
+    EquipItem = ITEMEQUIPPED
 }
