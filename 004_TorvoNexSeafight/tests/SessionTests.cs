@@ -250,7 +250,7 @@ public class SessionTests
         c.MoveManager.ClearMapPreset("Shiver North");
         c.MoveManager.SetMapAllowed("The Key", true);
         c.MonsterManager.IsActive = true;
-        c.MonsterManager.Targets.Add(new MonsterTargetEntry { MonsterId = 3, HarpoonId = 2, PresetId = 5, IsActive = true });
+        c.MonsterManager.Targets.Add(new MonsterTargetEntry { MonsterId = 3, Layer = MapLayers.Atlantis, HarpoonId = 2, PresetId = 5, IsActive = true });
         c.MonsterManager.Save();
         c.TargetManager.Targets.Add(new NpcTargetEntry { NpcId = 7, TorpedoIds = [0, 12] });
         c.TargetManager.Save();
@@ -269,7 +269,7 @@ public class SessionTests
         Assert.Equal((5L, (long?)null), (c.MoveManager.GetMapPreset("the key")!.Value, c.MoveManager.GetMapPreset("Shiver North")));
         Assert.Equal(["The Key"], c.MoveManager.AllowedMaps);
         Assert.True(c.MonsterManager.IsActive);
-        Assert.Equal((3, (short?)2, (long?)5, true), c.MonsterManager.Targets.Select(t => (t.MonsterId, t.HarpoonId, t.PresetId, t.IsActive)).Single());
+        Assert.Equal((3, MapLayers.Atlantis, (short?)2, (long?)5, true), c.MonsterManager.Targets.Select(t => (t.MonsterId, t.Layer, t.HarpoonId, t.PresetId, t.IsActive)).Single());
         Assert.Equal([0, 12], c.TargetManager.Targets.Single().TorpedoIds!);
         Assert.Equal((0x70, 5L), c.ShortcutManager.Shortcuts.Select(e => (e.VirtualKeyCode, e.PresetId!.Value)).Single());
         Assert.Equal([12, 11], c.QuestManager.Automations.Select(a => (int)a.QuestId));

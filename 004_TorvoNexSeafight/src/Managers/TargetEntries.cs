@@ -1,11 +1,15 @@
+using TorvoNex.Seafight.Enums;
+
 namespace TorvoNex.Seafight.Managers;
 
 /// <summary>
-/// A monster to hunt, with the harpoon (null = default) and the preset (null = no switch) to use.
+/// A monster to hunt on one sea layer, with the harpoon (null = default) and the preset (null = no
+/// switch) to use.
 /// </summary>
 public class MonsterTargetEntry
 {
     public int MonsterId { get; set; }
+    public MapLayers Layer { get; set; }
     public string? MonsterName { get; set; }
     public int Priority { get; set; }
     public short? HarpoonId { get; set; }
