@@ -3,6 +3,9 @@ using System.Reflection;
 using TorvoNex.App.Managers;
 using TorvoNex.Core.Data;
 using TorvoNex.Seafight.Clients;
+using TorvoNex.Seafight.Enums;
+using TorvoNex.Seafight.Messages;
+using TorvoNex.Seafight.Stubs;
 using Xunit;
 
 // The tests share SettingsManager.Current (Load replaces it), so they do not run in parallel.
@@ -46,6 +49,12 @@ public class ClientManagerTests
         Client client = Assert.Single(_manager.GetStartedClients());
         Assert.Equal(7, client.AuthenticationData!.UserID);
         Process game = GameProcess(client);
+
+        // The game client's diplomacy reaches the dashboard's import under the state's name.
+        var guilds = new GuildDataMessage { relations = [new GuildRelationStub { guildId = new GuildIdStub { guildId = 5 }, state = DiplomacyStates.StateCustom1 }] };
+        File.AppendAllText(Path.Combine(client.ConfigDirectory, "GLClient", "frames.txt"), $"receiver {Convert.ToHexString(MessageRegistry.Encode(guilds))}\n");
+        Until(() => _manager.GetDiplomacyGuildSnapshots().Any());
+        Assert.Equal("StateCustom1", _manager.GetDiplomacyGuildSnapshots().Single().Role);
 
         _manager.RemoveClient(a);
         Assert.True(game.WaitForExit(10000));

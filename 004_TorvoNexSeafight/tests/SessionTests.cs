@@ -20,7 +20,7 @@ namespace TorvoNex.Seafight.Tests;
 /// </summary>
 internal sealed class Session : IDisposable
 {
-    private static readonly string GLClientDir = typeof(Session).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "GLClientDir").Value!;
+    public static readonly string GLClientDir = typeof(Session).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "GLClientDir").Value!;
     public readonly string Root = Directory.CreateTempSubdirectory("tnx").FullName;
     public Client Client;
 
@@ -32,9 +32,9 @@ internal sealed class Session : IDisposable
 
     public string UserDir => Path.Combine(Client.ConfigDirectory, "GLClient");
 
-    public Session Start()
+    public Session Start(string? clientDir = null)
     {
-        Assert.True(Client.Initialize(new AuthenticateInfo { UserID = 1 }, GLClientDir, hideClientProcessAtStart: false));
+        Assert.True(Client.Initialize(new AuthenticateInfo { UserID = 1 }, clientDir ?? GLClientDir, hideClientProcessAtStart: false));
         Until(() => Client.IsInitialized);
         return this;
     }
@@ -132,7 +132,7 @@ public class SessionTests
         s.Server(new MapInitMessage { mapId = 508, description = "Kingdom of Frosthold" });
         s.Server(new QuestListMessage { quests = [Quest(7, QuestStates.Active)] });
         s.Server(new QuestUpdateMarkerMessage { questId = 7, mapId = "508", position = new PositionStub(5, 6) });
-        s.Server(new GuildDataMessage { relations = [new GuildRelationStub { guildId = new GuildIdStub { guildId = 3 }, colour = GuildColours.Enemy }], islands = [(508, new GuildIslandStub { tag = "ABC", guildId = new GuildIdStub { guildId = 3 } }, false)] });
+        s.Server(new GuildDataMessage { relations = [new GuildRelationStub { guildId = new GuildIdStub { guildId = 3 }, colour = GuildColours.Enemy, state = DiplomacyStates.StateCustom1 }], islands = [(508, new GuildIslandStub { tag = "OLD" }, false), (508, new GuildIslandStub { tag = "ABC", guildId = new GuildIdStub { guildId = 3 } }, false)] });
         s.Server(new MapInitMessage { mapId = 1 }, port: "sender"); // sent by the game client itself: shown, not applied
         s.Start();
 
@@ -144,7 +144,7 @@ public class SessionTests
         Assert.Equal("Kingdom of Frosthold", s.Client.MoveManager.GetCurrentMapName());
         Assert.Equal(QuestStates.Active, s.Client.QuestManager.GetSnapshot().Single().State);
         Assert.Equal("Kingdom of Frosthold", QuestManager.ResolveMapName(s.Client.QuestManager.GetMarker(7, null)!.mapId));
-        Assert.Equal("ABC", s.Client.GuildIslandTags[508].data.tag);
+        Assert.Equal(("ABC", "StateCustom1"), (s.Client.GuildIslandTags[508].data.tag, s.Client.GuildRelations.Single().state.ToString()));
         Session.Until(() => PacketMonitorService.Instance.Packets.Count(p => p.AccountName == "Monitored") == 8);
         var packets = PacketMonitorService.Instance.Packets.Where(p => p.AccountName == "Monitored").ToList();
         Assert.Equal(7, packets.Count(p => p.Type == PacketType.WssReceived));
@@ -185,29 +185,38 @@ public class SessionTests
     public void Navigation_FollowsFindPathSteps_AndAppliesTargetPresetOnArrival()
     {
         using var s = new Session();
-        foreach (string map in (string[])["Castle's Ascent", "Shiver North", "First Strike 2", "Kingdom of Frosthold"])
+        foreach (string map in (string[])["Castle's Ascent", "Shiver North", "First Strike 2", "Kingdom of Frosthold", "Tuukinat", "Adjeakishkuvik", "Anuun Reef"])
             s.Client.MoveManager.SetMapAllowed(map, true);
         s.Client.MoveManager.SetMapPreset("Kingdom of Frosthold", 42);
         s.Server(User());
+        s.Server(new InventoryMessage { items = [("actionitems", 143, 1)] }); // Adjeakishkuvik's token
         s.Server(new MapInitMessage { mapId = 506 });
         s.Start();
         Session.Until(() => s.Client.MoveManager.CurrentMap is not null);
-
-        MapPathResult path = s.Client.MoveManager.PlanPath("Kingdom of Frosthold");
-        Assert.Equal(MapPathfinder.FindPath(506, 508).FormattedRoute, path.FormattedRoute);
-        Assert.True(s.Client.MoveManager.StartNavigation());
         var expected = new List<string>();
-        foreach (MapPathStep step in path.Steps)
+
+        // The second route enters Adjeakishkuvik as 203, one of the two ids listed under its name.
+        foreach (var (fromId, target, ids) in new[] { ((short)506, "Kingdom of Frosthold", new Dictionary<string, short> { ["Kingdom of Frosthold"] = 508 }), (201, "Anuun Reef", new() { ["Adjeakishkuvik"] = 203 }) })
         {
-            Assert.True(s.Client.MoveManager.IsNavigatingPath);
-            var (x, y) = step.TargetEdgeCoordinates;
-            expected.AddRange([$"Move {x},{y}", "Jump"]);
-            s.Sent(expected.Count - 1);
-            s.Server(new PlayerStatusMessage { position = new PositionStub(x, y), activePresetId = 42 });
-            s.Sent(expected.Count);
-            s.Server(new MapInitMessage { mapId = step.ToMap.Name == "Kingdom of Frosthold" ? (short)508 : (short)0, description = step.ToMap.Name });
+            s.Server(new MapInitMessage { mapId = fromId, description = "start" });
+            Session.Until(() => s.Client.MoveManager.CurrentMap!.mapId == fromId);
+            MapPathResult path = s.Client.MoveManager.PlanPath(target);
+            Assert.Contains(path.Steps, step => ids.ContainsKey(step.ToMap.Name));
+            Assert.True(s.Client.MoveManager.StartNavigation());
+            foreach (MapPathStep step in path.Steps)
+            {
+                Assert.True(s.Client.MoveManager.IsNavigatingPath);
+                var (x, y) = step.TargetEdgeCoordinates;
+                expected.AddRange([$"Move {x},{y}", "Jump"]);
+                s.Sent(expected.Count - 1);
+                s.Server(new PlayerStatusMessage { position = new PositionStub(x, y), activePresetId = 42 });
+                s.Sent(expected.Count);
+                s.Server(new MapInitMessage { mapId = ids.GetValueOrDefault(step.ToMap.Name), description = step.ToMap.Name });
+            }
+            Session.Until(() => !s.Client.MoveManager.IsNavigatingPath);
+            Assert.Equal(target, s.Client.MoveManager.CurrentMap!.description);
+            if (target == "Kingdom of Frosthold") expected.Add("ChangePreset 42");
         }
-        expected.Add("ChangePreset 42");
 
         var sent = s.Sent(expected.Count).Select(m => m switch
         {
@@ -216,7 +225,6 @@ public class SessionTests
             _ => "Jump",
         });
         Assert.Equal(expected, sent);
-        Assert.False(s.Client.MoveManager.IsNavigatingPath);
     }
 
     // Job 5

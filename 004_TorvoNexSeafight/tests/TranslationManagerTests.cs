@@ -94,4 +94,24 @@ public class TranslationManagerTests
         Assert.True(File.Exists(Path.Combine(dir, "translations-en-en_US.json")));
         Assert.Equal(tm.Translations.OrderBy(kv => kv.Key), loaded!.Translations.OrderBy(kv => kv.Key));
     }
+
+    [Fact]
+    public void ClientStart_LoadsTheGameClientsNewestTranslations_AndSavesThemForLoadSaved()
+    {
+        string dir = Path.Combine(AppContext.BaseDirectory, "Data", "Translations");
+        if (Directory.Exists(dir))
+            Directory.Delete(dir, true);
+        string clientDir = Directory.CreateTempSubdirectory("tnx").FullName;
+        foreach (string file in Directory.GetFiles(Session.GLClientDir))
+            File.Copy(file, Path.Combine(clientDir, Path.GetFileName(file)));
+        File.WriteAllText(Path.Combine(clientDir, "translations-en.json"), """{ "seafight.monsters.3": "Old Kraken" }""");
+        File.SetLastWriteTimeUtc(Path.Combine(clientDir, "translations-en.json"), DateTime.UtcNow.AddDays(-1));
+        File.WriteAllText(Path.Combine(clientDir, "translations-tr.json"), """{ "seafight.monsters.3": "{%@kraken%}", "kraken": "Kraken" }""");
+
+        using var s = new Session().Start(clientDir);
+        Assert.Equal(["Kraken"], s.Client.TranslationManager.GetMonsterNameList());
+        TranslationManager? saved = null;
+        Session.Until(() => (saved = TranslationManager.LoadSaved()) is not null);
+        Assert.Equal("Kraken", saved!.GetMonsterTranslation(3));
+    }
 }

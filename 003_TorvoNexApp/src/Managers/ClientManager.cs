@@ -34,7 +34,7 @@ namespace TorvoNex.App.Managers
         /// <summary>One guild of a started client's diplomacy (its guild relations), for the dashboard's guild import.</summary>
         public class DiplomacyGuildSnapshot
         {
-            /// <summary>The relation's colour name.</summary>
+            /// <summary>The guild's diplomacy state name (DiplomacyStates).</summary>
             public string Role { get; init; } = string.Empty;
             public string? ClientName { get; init; }
             public long GuildId { get; init; }
@@ -139,7 +139,7 @@ namespace TorvoNex.App.Managers
         public IEnumerable<DiplomacyGuildSnapshot> GetDiplomacyGuildSnapshots() =>
             GetStartedClients().SelectMany(c => c.GuildRelations.Where(r => r.guildId is not null).Select(r => new DiplomacyGuildSnapshot
             {
-                Role = r.colour.ToString(),
+                Role = r.state.ToString(),
                 ClientName = c.Account.Name,
                 GuildId = r.guildId!.guildId,
                 Tag = c.GuildIslandTags.Values.FirstOrDefault(i => r.guildId.IsEqual(i.data.guildId)).data?.tag,

@@ -100,11 +100,17 @@ public class Client : IListensPackets, IDisposable
     /// <summary>
     /// Takes the login's session data and starts the game client from clientPath (the folder
     /// holding GLClient.exe) with the account's game data folder as -userDir and the two ports
-    /// this client listens on. False when the game client could not be started.
+    /// this client listens on. The newest translations-*.json in clientPath fills TranslationManager,
+    /// which then saves it for the dictionary page. False when the game client could not be started.
     /// </summary>
     public bool Initialize(AuthenticateInfo authenticationData, string clientPath, bool hideClientProcessAtStart)
     {
         AuthenticationData = authenticationData;
+        if (TranslationManager.LoadNewest(clientPath))
+        {
+            TranslationManager.ResolveReferences();
+            TranslationManager.SaveToFile();
+        }
         _link = new GameClientLink();
         _link.FrameReceived += OnFrame;
         _link.Connected += () => IsInitialized = true;
@@ -217,7 +223,7 @@ public class Client : IListensPackets, IDisposable
                 break;
             case GuildDataMessage guilds:
                 GuildRelations = guilds.relations;
-                GuildIslandTags = guilds.islands.ToDictionary(i => i.mapId, i => (i.island, i.hasGuildBonus));
+                GuildIslandTags = guilds.islands.GroupBy(i => i.mapId).ToDictionary(g => g.Key, g => (g.Last().island, g.Last().hasGuildBonus));
                 break;
             default:
                 return;

@@ -173,12 +173,12 @@ public class MoveManager : IHasConfigs, IListensPackets
     }
 
     /// <summary>
-    /// Whether the current map is the entry: by id when the entry has a static cell, otherwise by
-    /// the map's description, which carries its name.
+    /// Whether the current map is the entry: by id when the entry has a static cell (any id listed
+    /// under its name), otherwise by the map's description, which carries its name.
     /// </summary>
     private bool IsOn(WorldMapEntry entry)
-        => CurrentMap is { } map && (WorldMapDefinitions.GetStaticMapCell(entry.Name) is { } cell
-            ? cell.mapId == map.mapId
+        => CurrentMap is { } map && (WorldMapDefinitions.GetStaticMapCell(entry.Name) is not null
+            ? string.Equals(WorldMapDefinitions.GetStaticMapCell(map.mapId)?.mapName, entry.Name.Trim(), StringComparison.OrdinalIgnoreCase)
             : string.Equals(map.description.Trim(), entry.Name, StringComparison.OrdinalIgnoreCase));
 
     public bool Save()

@@ -1036,35 +1036,43 @@ public class TranslationManager
 	/// </summary>
 	public static TranslationManager LoadSaved()
 	{
-		string translationsDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Translations");
+		var tm = new TranslationManager();
+		return tm.LoadNewest(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Translations")) ? tm : null;
+	}
+
+	/// <summary>
+	/// Load the most recent translations-*.json file of a folder (a flat JSON object of key to
+	/// text) into this table; false when there is none, it is empty or it can't be read.
+	/// </summary>
+	public bool LoadNewest(string translationsDir)
+	{
 		try
 		{
 			// The newest file by write time wins, whatever language its name carries, so the last
 			// saved language is the one loaded next. A missing folder, no file, or empty content
-			// returns null. Read or parse errors are logged and also return null.
+			// returns false. Read or parse errors are logged and also return false.
 			var fileInfo = Directory.Exists(translationsDir)
 				? new DirectoryInfo(translationsDir).GetFiles("translations-*.json").OrderByDescending(f => f.LastWriteTimeUtc).FirstOrDefault()
 				: null;
-			if (fileInfo == null) return null;
+			if (fileInfo == null) return false;
 
 			string json = ConfigFile.ReadAllText(fileInfo.FullName);
 			var dict = JsonSerializer.Deserialize<Dictionary<string, string>>(json);
-			if (dict == null || dict.Count == 0) return null;
+			if (dict == null || dict.Count == 0) return false;
 
-			var tm = new TranslationManager();
 			foreach (var (k, v) in dict)
 			{
 				// References are not resolved here, so callers that want flattened text call
 				// ResolveReferences() afterwards. A JSON null value is stored as null, and the
 				// lookups treat it as missing.
-				tm.Translations[k] = v;
+				Translations[k] = v;
 			}
-			return tm;
+			return true;
 		}
 		catch (Exception ex)
 		{
 			AppConsole.Warn($"Translations klasoru okunamadi: {translationsDir} - {ex.Message}", nameof(TranslationManager));
-			return null;
+			return false;
 		}
 	}
 	#endregion

@@ -19,13 +19,13 @@ public class GuildDataMessage : BaseMessage, IMessage
 
     public override void Read(ByteBufferReader input)
     {
-        relations = input.ReadList(r => new GuildRelationStub { guildId = r.ReadGuildId(), colour = (GuildColours)r.ReadByte() });
+        relations = input.ReadList(r => new GuildRelationStub { guildId = r.ReadGuildId(), colour = (GuildColours)r.ReadByte(), state = (DiplomacyStates)r.ReadByte() });
         islands = input.ReadList(r => (r.ReadShort(), new GuildIslandStub { tag = r.ReadString(), guildId = r.ReadGuildId() }, r.ReadBool()));
     }
 
     public override void Write(ByteBufferWriter output)
     {
-        output.WriteList(relations, (w, g) => { w.WriteGuildId(g.guildId); w.WriteByte((byte)g.colour); });
+        output.WriteList(relations, (w, g) => { w.WriteGuildId(g.guildId); w.WriteByte((byte)g.colour); w.WriteByte((byte)g.state); });
         output.WriteList(islands, (w, i) => { w.WriteShort(i.mapId); w.WriteString(i.island.tag); w.WriteGuildId(i.island.guildId); w.WriteBool(i.hasGuildBonus); });
     }
 }

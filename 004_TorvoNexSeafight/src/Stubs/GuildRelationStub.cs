@@ -9,4 +9,5 @@ public class GuildRelationStub
 {
     public GuildIdStub? guildId { get; set; }
     public GuildColours colour { get; set; }
+    public DiplomacyStates state { get; set; }
 }
