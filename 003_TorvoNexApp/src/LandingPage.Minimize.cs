@@ -54,8 +54,15 @@ namespace TorvoNex.App
                 CloseButtonText = LocalizationManager.GetString("Common_Cancel", "İptal"),
                 XamlRoot = Content.XamlRoot
             };
-            var result = await dialog.ShowAsync();
-            _asking = false;
+            ContentDialogResult result;
+            try
+            {
+                result = await dialog.ShowAsync();
+            }
+            finally
+            {
+                _asking = false;
+            }
             if (result == ContentDialogResult.Primary)
                 HideToTray();
             else if (result == ContentDialogResult.Secondary)
@@ -80,7 +87,13 @@ namespace TorvoNex.App
             data.hIcon = System.IO.File.Exists(iconPath) ? LoadImage(IntPtr.Zero, iconPath, 1, 0, 0, 0x10) : LoadIcon(IntPtr.Zero, (IntPtr)32512);
             data.szTip = "TorvoNex";
             if (!_inTray) _inTray = Shell_NotifyIcon(NIM_ADD, ref data);
-            AppWindow.Hide();
+            // Without the icon a hidden window could not be reached again: it goes to the taskbar.
+            if (_inTray) AppWindow.Hide();
+            else
+            {
+                _minimizeHandled = true;
+                (AppWindow.Presenter as OverlappedPresenter)?.Minimize();
+            }
         }
 
         private IntPtr TrayWindowProc(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam, UIntPtr id, IntPtr refData)

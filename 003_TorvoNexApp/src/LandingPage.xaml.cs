@@ -50,11 +50,9 @@ namespace TorvoNex.App
 
         private void MainNavigationView_SelectionChanged(NavigationView sender, NavigationViewSelectionChangedEventArgs args)
         {
-            // Pages are found by the type name in the item's Tag, so a page not yet in the build is
-            // simply not reached.
-            var typeName = args.IsSettingsSelected ? typeof(Pages.SettingsPage).FullName : (args.SelectedItem as NavigationViewItem)?.Tag as string;
-            var pageType = typeName == null ? null : Type.GetType(typeName);
-            if (pageType != null && ContentFrame.CurrentSourcePageType != pageType)
+            // Each menu item's Tag is its page's type name.
+            var pageType = args.IsSettingsSelected ? typeof(Pages.SettingsPage) : Type.GetType((string)((NavigationViewItem)args.SelectedItem).Tag);
+            if (ContentFrame.CurrentSourcePageType != pageType)
                 ContentFrame.Navigate(pageType);
         }
 

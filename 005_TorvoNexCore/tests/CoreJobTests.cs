@@ -133,6 +133,16 @@ public class CoreJobTests
         Assert.Equal(1, LicenseService.Instance.MaxClients);
     }
 
+    [Fact]
+    public void HwidStaysTheSameWhenTheProcessSeesFewerProcessors()
+    {
+        var psi = new System.Diagnostics.ProcessStartInfo("dotnet", [typeof(Program).Assembly.Location, "hwid"]) { RedirectStandardOutput = true };
+        psi.Environment["DOTNET_PROCESSOR_COUNT"] = "1";
+        psi.Environment["PROCESSOR_IDENTIFIER"] = "another";
+        using var child = System.Diagnostics.Process.Start(psi)!;
+        Assert.Equal(HwidService.Instance.GetHwid(), child.StandardOutput.ReadToEnd());
+    }
+
     [Theory]
     [InlineData("{\"valid\":true}", "no verified signed ticket")]
     [InlineData("{\"valid\":true,\"hwidMatched\":false}", "HWID MISMATCH")]

@@ -32,22 +32,13 @@ public sealed partial class ClientDashboardView
             Content = stack
         });
 
-        var header = new Grid { ColumnSpacing = 12 };
-        header.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-        header.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         var texts = new StackPanel { Spacing = 4 };
         _mapCurrentLocationText = new TextBlock { FontSize = 15, FontWeight = FontWeights.SemiBold };
         _mapStatusText = new TextBlock { FontSize = 12, Foreground = ResourceBrush("TextFillColorSecondaryBrush") };
         texts.Children.Add(_mapCurrentLocationText);
         texts.Children.Add(_mapStatusText);
         texts.Children.Add(Localized("Map_Hint", "Bir haritaya tıklayınca oraya rota planlanır. Sağ tık: botun kullanabileceği haritalara ekle/çıkar ve o haritaya varışta geçilecek ön ayar. Rota yalnız seçili ve girilebilir haritalardan geçer.", 12, secondary: true));
-        var refresh = new Button { Content = new FontIcon { Glyph = "\uE72C", FontSize = 12 }, VerticalAlignment = VerticalAlignment.Top };
-        _localizationUpdates.Add(() => ToolTipService.SetToolTip(refresh, L("Common_Refresh", "Yenile")));
-        refresh.Click += (s, e) => UpdateMapUI();
-        SetColumn(refresh, 1);
-        header.Children.Add(texts);
-        header.Children.Add(refresh);
-        stack.Children.Add(Card(header));
+        stack.Children.Add(Card(texts));
 
         // Shown by DrawRouteLines while a route exists; Start only while it is not followed.
         var routeGrid = new Grid { ColumnSpacing = 8 };

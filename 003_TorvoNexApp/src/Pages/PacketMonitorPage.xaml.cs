@@ -23,7 +23,9 @@ public sealed partial class PacketMonitorPage : Page
     {
         InitializeComponent();
 
-        // Capture is switched by PacketSnifferEnabled (SettingsManager.Apply) and the pause button.
+        // Disable capturing by default when monitor page is active to avoid general log stream spam
+        PacketMonitorService.Instance.IsCapturing = false;
+
         PacketListView.ItemsSource = _displayPackets;
         Loaded += Page_Loaded;
         Unloaded += Page_Unloaded;

@@ -1,5 +1,4 @@
 using System.Net.NetworkInformation;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using TorvoNex.Core.Data;
@@ -56,7 +55,7 @@ namespace TorvoNex.Core.Services
             var components = new Dictionary<string, string>
             {
                 ["MachineId"] = ReadMachineId(),
-                ["Cpu"] = $"{RuntimeInformation.ProcessArchitecture}/{Environment.ProcessorCount}/{Environment.GetEnvironmentVariable("PROCESSOR_IDENTIFIER")}",
+                ["Cpu"] = ReadCpuModel(),
                 ["Mac"] = NetworkInterface.GetAllNetworkInterfaces()
                     .Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                     .Select(n => n.GetPhysicalAddress().ToString())
@@ -68,6 +67,29 @@ namespace TorvoNex.Core.Services
             var raw = string.Join("|", components.Select(c => $"{c.Key}={c.Value}"));
             var hwid = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(raw)));
             return new HwidDetails { Components = components, Hwid = hwid, ShortHwid = hwid[..16] };
+        }
+
+        /// <summary>
+        /// The processor as the machine names it, not as this process sees it (affinity, environment):
+        /// the registry's processor name on Windows; elsewhere the model lines of /proc/cpuinfo, which
+        /// on ARM are its implementer and part numbers.
+        /// </summary>
+        private static string ReadCpuModel()
+        {
+            try
+            {
+                if (OperatingSystem.IsWindows())
+                    return Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\CentralProcessor\0", "ProcessorNameString", null) as string ?? string.Empty;
+                if (File.Exists("/proc/cpuinfo"))
+                    return string.Join("/", File.ReadLines("/proc/cpuinfo").Select(l => l.Split(':', 2))
+                        .Where(p => p.Length == 2 && p[0].Trim() is "model name" or "CPU implementer" or "CPU part")
+                        .Select(p => p[1].Trim()).Distinct());
+            }
+            catch (Exception ex)
+            {
+                AppConsole.Warn(ex, $"Processor name unreadable: {ex.Message}", nameof(HwidService));
+            }
+            return string.Empty;
         }
 
         private static string ReadMachineId()
