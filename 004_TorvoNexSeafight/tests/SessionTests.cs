@@ -190,16 +190,14 @@ public class SessionTests
         s.Client.MoveManager.SetMapPreset("Kingdom of Frosthold", 42);
         s.Server(User());
         s.Server(new InventoryMessage { items = [("actionitems", 143, 1)] }); // Adjeakishkuvik's token
-        s.Server(new MapInitMessage { mapId = 506 });
         s.Start();
-        Session.Until(() => s.Client.MoveManager.CurrentMap is not null);
         var expected = new List<string>();
 
         // The second route enters Adjeakishkuvik as 203, one of the two ids listed under its name.
         foreach (var (fromId, target, ids) in new[] { ((short)506, "Kingdom of Frosthold", new Dictionary<string, short> { ["Kingdom of Frosthold"] = 508 }), (201, "Anuun Reef", new() { ["Adjeakishkuvik"] = 203 }) })
         {
             s.Server(new MapInitMessage { mapId = fromId, description = "start" });
-            Session.Until(() => s.Client.MoveManager.CurrentMap!.mapId == fromId);
+            Session.Until(() => s.Client.MoveManager.CurrentMap?.mapId == fromId);
             MapPathResult path = s.Client.MoveManager.PlanPath(target);
             Assert.Contains(path.Steps, step => ids.ContainsKey(step.ToMap.Name));
             Assert.True(s.Client.MoveManager.StartNavigation());
