@@ -115,6 +115,21 @@ public class UpdaterJobTests : IDisposable
     }
 
     [Fact]
+    public void Url_ExeInstallerRunsUnderAnExeName()
+    {
+        var marker = Path.Combine(_dir, "installer.txt");
+        var installer = Path.Combine(_dir, "setup.exe");
+        var result = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+            new CompilerParameters { GenerateExecutable = true, OutputAssembly = installer },
+            "class P { static void Main() { System.IO.File.WriteAllText(@\"" + marker + "\", System.Reflection.Assembly.GetEntryAssembly().Location); } }");
+        Assert.False(result.Errors.HasErrors);
+        using var server = new PackageServer(File.ReadAllBytes(installer));
+
+        Assert.True(RunMain("--url", server.Url, "--target", Target, "--silent").Wait(30000));
+        Assert.Equal(".exe", Path.GetExtension(File.ReadAllText(marker)));
+    }
+
+    [Fact]
     public void NotAZip_FormReportsErrorAndButtonCloses()
     {
         using var server = new PackageServer(System.Text.Encoding.UTF8.GetBytes("<!DOCTYPE html><html>404</html>"));

@@ -198,13 +198,20 @@ public class UpdateForm : Form
             {
                 tempZip = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"TorvoNex_Release_{System.Guid.NewGuid().ToString("N")}.zip");
 
-                // 2. Download Release Update package
-                status.Report("Downloading compiler-signed release package...");
-                await _manager.DownloadPackageAsync(_releaseUrl!, tempZip, downloadProgress, _cts.Token);
+                try
+                {
+                    // 2. Download Release Update package
+                    status.Report("Downloading compiler-signed release package...");
+                    await _manager.DownloadPackageAsync(_releaseUrl!, tempZip, downloadProgress, _cts.Token);
 
-                // 3. Extract & Apply Release package
-                status.Report("Extracting & deploying platform updates...");
-                await _manager.ExtractAndApplyUpdateAsync(tempZip, _targetDir, status, _cts.Token);
+                    // 3. Extract & Apply Release package
+                    status.Report("Extracting & deploying platform updates...");
+                    await _manager.ExtractAndApplyUpdateAsync(tempZip, _targetDir, status, _cts.Token);
+                }
+                finally
+                {
+                    try { if (System.IO.File.Exists(tempZip)) System.IO.File.Delete(tempZip); } catch { }
+                }
             }
             else
             {

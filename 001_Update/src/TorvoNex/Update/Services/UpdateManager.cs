@@ -44,6 +44,7 @@ public class UpdateManager
             {
                 return; // Process already exited
             }
+            using var procHandle = proc;
 
             if (proc == null || proc.HasExited) return;
 
@@ -213,8 +214,11 @@ public class UpdateManager
                     Arguments = "/i \"" + packagePath + "\" /passive /norestart",
                     UseShellExecute = true,
                 };
-                var proc = Process.Start(psi);
+                using var proc = Process.Start(psi);
                 proc?.WaitForExit();
+                // 3010: installed, a restart finishes it (/norestart)
+                if (proc != null && proc.ExitCode != 0 && proc.ExitCode != 3010)
+                    throw new InvalidOperationException("Windows Installer exited with code " + proc.ExitCode + ".");
             }, ct);
             return;
         }
@@ -225,14 +229,26 @@ public class UpdateManager
             status?.Report("Executing application installer (.exe)...");
             await Task.Run(() =>
             {
-                var psi = new ProcessStartInfo
+                // Shell execute chooses by extension, and the package was saved under a .zip name
+                var installerPath = Path.ChangeExtension(packagePath, ".exe");
+                File.Copy(packagePath, installerPath, true);
+                try
                 {
-                    FileName = packagePath,
-                    Arguments = "/silent /norestart",
-                    UseShellExecute = true,
-                };
-                var proc = Process.Start(psi);
-                proc?.WaitForExit();
+                    var psi = new ProcessStartInfo
+                    {
+                        FileName = installerPath,
+                        Arguments = "/silent /norestart",
+                        UseShellExecute = true,
+                    };
+                    using var proc = Process.Start(psi);
+                    proc?.WaitForExit();
+                    if (proc != null && proc.ExitCode != 0)
+                        throw new InvalidOperationException("The installer exited with code " + proc.ExitCode + ".");
+                }
+                finally
+                {
+                    try { File.Delete(installerPath); } catch { }
+                }
             }, ct);
             return;
         }
