@@ -97,8 +97,10 @@ public class NpcHitHistoryTests
         NpcHitRecord sunk = history.RecordHit(Npc(1), "A", 5, Hit(1), false);
         NpcHitRecord open = history.RecordHit(Npc(2), "B", 5, Hit(1), false);
         NpcHitRecord away = history.RecordHit(Npc(3), "C", 5, Hit(1), false);
+        NpcHitRecord transformed = history.RecordHit(Npc(4), "D", 5, Hit(1), false);
         history.OnRemoved(1, null!, RemoveAnimationTypes.EXPLODE, false);
         history.OnRemoved(3, null!, LeftSight, false);
+        history.OnRemoved(4, null!, RemoveAnimationTypes.TRANSFORM, false);
 
         history.Abandon(sunk);
         history.Abandon(open);
@@ -109,6 +111,8 @@ public class NpcHitHistoryTests
         history.AbandonAll();
         Assert.Equal(NpcFightOutcome.Abandoned, away.Outcome);
         Assert.Null(history.OpenFight(3));
+        Assert.Equal(NpcFightOutcome.Abandoned, transformed.Outcome);
+        Assert.Empty(history.OpenFights());
     }
 
     [Fact]
@@ -125,5 +129,11 @@ public class NpcHitHistoryTests
         Assert.Equal(NpcHitHistory.MAX_RECORDS + 1, history.Records.Count);
         Assert.DoesNotContain(history.Records, r => r.EntityId == 5);
         Assert.Equal(1, history.Records[0].EntityId);
+
+        // An evicted out-of-sight fight is forgotten: a later hit opens a record that the history holds.
+        history.OnRemoved(6, null!, LeftSight, false);
+        history.RecordHit(Npc(1001), "N", 5, Hit(1), false);
+        Assert.Null(history.OpenFight(6));
+        Assert.Contains(history.RecordHit(Npc(6), "N", 5, Hit(1), false), history.Records);
     }
 }

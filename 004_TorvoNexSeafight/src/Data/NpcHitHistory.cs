@@ -34,7 +34,7 @@ public sealed class NpcHitHistory
 
     /// <summary>
     /// Sunk, transformed and abandoned records leave this map, so a later hit on the same id opens
-    /// a fresh record. Out-of-sight records stay mapped so OnSeen can reopen them.
+    /// a fresh record. Out-of-sight records stay mapped so OnSeen can reopen them, until evicted.
     /// </summary>
     private readonly Dictionary<long, NpcHitRecord> fightsByEntity = [];
 
@@ -201,9 +201,9 @@ public sealed class NpcHitHistory
         {
             DateTime now = DateTime.UtcNow;
 
-            // Out-of-sight records are still mapped, so they are abandoned too and keep their
-            // original end time.
-            foreach (NpcHitRecord record in fightsByEntity.Values)
+            // Out-of-sight records are still mapped, and transformed ones are open though no
+            // longer mapped, so both are abandoned too and keep their original end time.
+            foreach (NpcHitRecord record in fightsByEntity.Values.Union(records.Where(r => r.IsOpen)))
             {
                 record.Outcome = NpcFightOutcome.Abandoned;
                 record.EndedAt ??= now;
@@ -229,5 +229,11 @@ public sealed class NpcHitHistory
         // MAX_RECORDS. The HashSet keeps each lookup during RemoveAll constant time.
         HashSet<NpcHitRecord> doomed = records.Where(r => !r.IsOpen).Take(excess).ToHashSet();
         records.RemoveAll(doomed.Contains);
+
+        // An evicted out-of-sight record leaves the map too; a newer fight mapped under its id stays.
+        foreach (NpcHitRecord record in doomed.Where(r => fightsByEntity.GetValueOrDefault(r.EntityId) == r))
+        {
+            fightsByEntity.Remove(record.EntityId);
+        }
     }
 }

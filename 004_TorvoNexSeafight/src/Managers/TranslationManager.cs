@@ -632,7 +632,7 @@ public class TranslationManager
 		// with no separator. Example: gender G and name N give
 		// "seafight.CaptainNames.name.Gseafight.npcnames.CharacterName.N".
 		var firstName = "";
-		if (Translations.TryGetValue(firstNameKey, out var firstNameText) && !string.IsNullOrWhiteSpace(firstNameText.Trim()))
+		if (Translations.TryGetValue(firstNameKey, out var firstNameText) && !string.IsNullOrWhiteSpace(firstNameText))
 		{
 			firstName = firstNameText.Trim();
 		}
@@ -640,7 +640,7 @@ public class TranslationManager
 		// Get last name from baseType (CaptainNames translation "seafight.CaptainNames.lastName.{baseType}")
 		var lastNameKey = $"seafight.CaptainNames.lastName.{captain.baseType}";
 		var lastName = "";
-		if (Translations.TryGetValue(lastNameKey, out var lastNameText) && !string.IsNullOrWhiteSpace(lastNameText.Trim()))
+		if (Translations.TryGetValue(lastNameKey, out var lastNameText) && !string.IsNullOrWhiteSpace(lastNameText))
 		{
 			lastName = lastNameText.Trim();
 		}
