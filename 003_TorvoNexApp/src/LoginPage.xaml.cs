@@ -13,6 +13,9 @@ namespace TorvoNex.App
     {
         private bool _isInitialized = false;
         private bool _isLoggingIn = false;
+        // Set only when a successful login hands over to the landing page; closing the window
+        // otherwise ends the app, also while a login request is pending.
+        private bool _isOpeningLanding = false;
         private string _currentHwid = string.Empty;
 
         public LoginPage()
@@ -67,7 +70,7 @@ namespace TorvoNex.App
             }
 
             // Subscribe to dynamic language changes
-            LocalizationManager.LanguageChanged += (s, e) => UpdateLocalization();
+            LocalizationManager.LanguageChanged += OnLanguageChanged;
 
             UpdateLocalization();
 
@@ -76,7 +79,7 @@ namespace TorvoNex.App
             {
                 this.AppWindow.Closing += (sender, args) =>
                 {
-                    if (!_isLoggingIn)
+                    if (!_isOpeningLanding)
                     {
                         App.Terminate(0);
                     }
@@ -89,11 +92,15 @@ namespace TorvoNex.App
 
         private void LoginPage_Closed(object sender, WindowEventArgs args)
         {
-            if (!_isLoggingIn)
+            // The static event would otherwise keep the closed window and update its controls.
+            LocalizationManager.LanguageChanged -= OnLanguageChanged;
+            if (!_isOpeningLanding)
             {
                 App.Terminate(0);
             }
         }
+
+        private void OnLanguageChanged(object? sender, EventArgs e) => UpdateLocalization();
 
         private void UpdateLocalization()
         {
@@ -301,6 +308,7 @@ namespace TorvoNex.App
                 AppConsole.Ok($"Login successful! Welcome {loginResponse.User?.Name ?? username}.", "OK  ");
 
                 _isLoggingIn = true;
+                _isOpeningLanding = true;
 
                 App.m_landingWindow = new LandingPage();
                 App.m_landingWindow.Activate();
@@ -310,7 +318,7 @@ namespace TorvoNex.App
             {
                 SetLoadingState(false);
                 AppConsole.Error($"Login exception: {ex.Message}", "ERR ");
-                ShowError(LocalizationManager.GetString("Login_Error_Connection", "Giriş işlemi sırasında hata oluştu: " + ex.Message));
+                ShowError(string.Format(LocalizationManager.GetString("Login_Error_Exception", "Giriş işlemi sırasında hata oluştu: {0}"), ex.Message));
             }
         }
 

@@ -101,10 +101,11 @@ namespace TorvoNex.App.Managers
                 {
                     _status = value;
                     OnPropertyChanged();
-                    // StatusDisplay and IsActionEnabled are computed from Status, so bound views
-                    // need these extra notifications to refresh.
+                    // StatusDisplay, IsActionEnabled and RemainingTimeDisplay are computed from
+                    // Status, so bound views need these extra notifications to refresh.
                     OnPropertyChanged(nameof(StatusDisplay));
                     OnPropertyChanged(nameof(IsActionEnabled));
+                    OnPropertyChanged(nameof(RemainingTimeDisplay));
                 }
             }
         }

@@ -39,14 +39,20 @@ public sealed partial class AccountsPage : Page
         LoadAccountList();
         PopulateAccountList();
 
-        TorvoNex.App.Managers.LocalizationManager.LanguageChanged += (s, a) =>
-        {
-            UpdateLocalization();
-            // Template subtitles, tooltips and quick-start labels are set in their Loaded
-            // handlers. Rebinding here regenerates the items so those handlers run again with the
-            // new language.
-            PopulateAccountList();
-        };
+        // Loaded runs on every visit, so the handler is removed again on Unloaded.
+        TorvoNex.App.Managers.LocalizationManager.LanguageChanged += OnLanguageChanged;
+    }
+
+    private void Page_Unloaded(object sender, RoutedEventArgs e) =>
+        TorvoNex.App.Managers.LocalizationManager.LanguageChanged -= OnLanguageChanged;
+
+    private void OnLanguageChanged(object? s, EventArgs a)
+    {
+        UpdateLocalization();
+        // Template subtitles, tooltips and quick-start labels are set in their Loaded
+        // handlers. Rebinding here regenerates the items so those handlers run again with the
+        // new language.
+        PopulateAccountList();
     }
 
     private void UpdateLocalization()
@@ -86,7 +92,8 @@ public sealed partial class AccountsPage : Page
 
     /// <summary>
     /// Loads the list of Accounts from the configuration file at <see cref="AccountConfigPath"/>.
-    /// If the file does not exist or deserialization fails, <see cref="Accounts"/> is initialized to an empty list.
+    /// If the file does not exist or deserialization fails, <see cref="Accounts"/> is initialized to an empty list;
+    /// a file that fails is first copied to Accounts.json.bak, so saving the empty list over it loses no account.
     /// </summary>
     /// <remarks>
     /// This method ensures <see cref="Accounts"/> is non-null on completion.
@@ -97,13 +104,15 @@ public sealed partial class AccountsPage : Page
         if (!File.Exists(AccountConfigPath)) return;
         try
         {
-            // A JSON "null" document yields an empty list. Any read or parse failure is swallowed
-            // in the catch and also yields an empty list.
+            // A JSON "null" document yields an empty list. A read or parse failure is logged, the
+            // file is kept as Accounts.json.bak, and the list starts empty.
             Accounts = JsonSerializer.Deserialize<TorvoNex.Core.Data.AccountInfo[]>(
                 Core.Services.ConfigFile.ReadAllText(AccountConfigPath, Encoding.UTF8))?.ToList() ?? [];
         }
-        catch
+        catch (Exception ex)
         {
+            TorvoNex.Core.Services.AppConsole.Error(ex, $"[AccountsPage] Accounts file could not be read: {ex.Message}", nameof(AccountsPage));
+            try { File.Copy(AccountConfigPath, AccountConfigPath + ".bak", true); } catch { }
             Accounts = [];
         }
     }

@@ -277,9 +277,9 @@ public sealed partial class ClientDashboardView : Grid
             return;
         }
 
-        // One id per currently open slot; this relies on combos holding one box per slot, built
-        // from the same TorpedoSlotCount.
-        var ids = new short[_client.AttackManager.TorpedoSlotCount];
+        // One id per currently open slot that the dialog built a box for; the slot count can
+        // change while the dialog is open.
+        var ids = new short[Math.Min(_client.AttackManager.TorpedoSlotCount, combos.Count)];
         for (var slot = 0; slot < ids.Length; slot++)
         {
             ids[slot] = (short)((combos[slot].SelectedItem as ActionComboItem)?.ItemId ?? 0);

@@ -59,11 +59,11 @@ namespace TorvoNex.App.Pages
             // Defaults depend on the list kind. A corner list preselects the peace groups, any
             // other list preselects war and both custom groups, and neutral always starts
             // unchecked.
-            var peaceCheckBox = new CheckBox { IsChecked = isCorner };
-            var warCheckBox = new CheckBox { IsChecked = !isCorner };
-            var custom1CheckBox = new CheckBox { IsChecked = !isCorner };
-            var custom2CheckBox = new CheckBox { IsChecked = !isCorner };
-            var neutralCheckBox = new CheckBox { IsChecked = false };
+            var peaceCheckBox = new CheckBox { Content = LocalizationManager.GetString("Guilds_DiplomacyImportPeace", "Barışçıl"), IsChecked = isCorner };
+            var warCheckBox = new CheckBox { Content = LocalizationManager.GetString("Guilds_DiplomacyImportWar", "Savaşçı"), IsChecked = !isCorner };
+            var custom1CheckBox = new CheckBox { Content = "Custom Group 1", IsChecked = !isCorner };
+            var custom2CheckBox = new CheckBox { Content = "Custom Group 2", IsChecked = !isCorner };
+            var neutralCheckBox = new CheckBox { Content = LocalizationManager.GetString("Map_Guild_Neutral", "Nötr"), IsChecked = false };
 
             void updateDiplomacyListItems()
             {
@@ -156,14 +156,15 @@ namespace TorvoNex.App.Pages
                 bool useTags = formatRadio.SelectedIndex == 0;
                 var allowedRoles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 // Role names are compared case-insensitively against snapshot roles. The peace box
-                // also brings in the aggressor and neutral roles.
+                // also brings in the aggressor roles.
                 if (peaceCheckBox.IsChecked == true)
                 {
                     allowedRoles.Add("peaceful");
                     allowedRoles.Add("aggressor");
                     allowedRoles.Add("aggressorstrong");
-                    allowedRoles.Add("neutral");
                 }
+                if (neutralCheckBox.IsChecked == true)
+                    allowedRoles.Add("neutral");
                 if (warCheckBox.IsChecked == true)
                 {
                     allowedRoles.Add("warstatesimple");

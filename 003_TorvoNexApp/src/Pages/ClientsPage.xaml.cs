@@ -141,6 +141,9 @@ public sealed partial class ClientsPage : Page
         Client client = App.ClientManager.Clients.FirstOrDefault(c => c.Account?.Name == args.Account.Name);
         if (client != null)
         {
+          // A dashboard already in the tab is detached first, as when its tab is removed.
+          if (tab.Content is ClientDashboardView old)
+            old.UnsubscribeClientEvents();
           tab.Content = (object)this.CreateClientDashboardView(client);
         }
       }

@@ -124,7 +124,7 @@ public sealed partial class ClientQuestsView : Grid
                 // Row text is rewritten only when one of these fields changes. The auto-complete
                 // toggle and the quit/add buttons are outside the signature and are refreshed on
                 // every pass above.
-                var signature = $"{item.Name}|{item.Quest?.State}|{a?.IsEnabled}|{a?.State}|{a?.StatusDescription}|{a?.GiverMapMode}|{a?.TargetMapId}";
+                var signature = $"{item.Name}|{item.Quest?.State}|{a?.IsEnabled}|{a?.State}|{a?.StatusDescription}|{a?.GiverMapMode}|{a?.TargetMapId}|{a?.TargetNpcName}|{a?.IsDaily}";
                 if (row.LastSignature != signature)
                 {
                     row.LastSignature = signature;
@@ -337,7 +337,7 @@ public sealed partial class ClientQuestsView : Grid
                 // The "auto:" prefix can never equal a quest signature, which starts with a
                 // numeric id. This forces the condition cards to rebuild when the detail switches
                 // between a quest and an automation-only entry.
-                var conditionSignature = $"auto:{selectedAuto.Id}:{selectedAuto.State}:{selectedAuto.StatusDescription}:{selectedAuto.TargetMapId}:{selectedAuto.ExecutionMapId}:{selectedAuto.PresetId}";
+                var conditionSignature = $"auto:{selectedAuto.Id}:{selectedAuto.State}:{selectedAuto.StatusDescription}:{selectedAuto.TargetMapId}:{selectedAuto.ExecutionMapId}:{selectedAuto.PresetId}:{selectedAuto.GiverMapMode}:{selectedAuto.TargetNpcId}:{selectedAuto.TargetNpcName}:{selectedAuto.LastCompletedTime}";
                 if (_conditionSignature != conditionSignature)
                 {
                     _conditionSignature = conditionSignature;
