@@ -182,6 +182,8 @@ namespace TorvoNex.App.Pages
                     if (clearExistingCheckBox.IsChecked == true)
                     {
                         ClientManager.Instance.ClearGuildImportsForActiveClients(targetList);
+                        // Saved here, since the imports below save only when they add a guild.
+                        if (persistence != null) GuildImportApplier.SaveList(persistence, targetList, onSaved);
                         changed = true;
                     }
 
