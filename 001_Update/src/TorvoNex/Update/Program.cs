@@ -26,32 +26,32 @@ static class Program
 
         for (int i = 0; i < args.Length; i++)
         {
-            var a = args[i];
-            if ((a.Equals("--source", StringComparison.OrdinalIgnoreCase) || a.Equals("-s", StringComparison.OrdinalIgnoreCase)) && i + 1 < args.Length)
+            var arg = args[i];
+            if ((arg.Equals("--source", StringComparison.OrdinalIgnoreCase) || arg.Equals("-s", StringComparison.OrdinalIgnoreCase)) && i + 1 < args.Length)
             {
                 sourceDir = args[++i];
             }
-            else if ((a.Equals("--url", StringComparison.OrdinalIgnoreCase) || a.Equals("-u", StringComparison.OrdinalIgnoreCase)) && i + 1 < args.Length)
+            else if ((arg.Equals("--url", StringComparison.OrdinalIgnoreCase) || arg.Equals("-u", StringComparison.OrdinalIgnoreCase)) && i + 1 < args.Length)
             {
                 url = args[++i];
             }
-            else if ((a.Equals("--version", StringComparison.OrdinalIgnoreCase) || a.Equals("-v", StringComparison.OrdinalIgnoreCase)) && i + 1 < args.Length)
+            else if ((arg.Equals("--version", StringComparison.OrdinalIgnoreCase) || arg.Equals("-v", StringComparison.OrdinalIgnoreCase)) && i + 1 < args.Length)
             {
                 version = args[++i];
             }
-            else if ((a.Equals("--target", StringComparison.OrdinalIgnoreCase) || a.Equals("-t", StringComparison.OrdinalIgnoreCase)) && i + 1 < args.Length)
+            else if ((arg.Equals("--target", StringComparison.OrdinalIgnoreCase) || arg.Equals("-t", StringComparison.OrdinalIgnoreCase)) && i + 1 < args.Length)
             {
                 targetDir = args[++i];
             }
-            else if ((a.Equals("--pid", StringComparison.OrdinalIgnoreCase) || a.Equals("-p", StringComparison.OrdinalIgnoreCase)) && i + 1 < args.Length)
+            else if ((arg.Equals("--pid", StringComparison.OrdinalIgnoreCase) || arg.Equals("-p", StringComparison.OrdinalIgnoreCase)) && i + 1 < args.Length)
             {
                 int.TryParse(args[++i], out pid);
             }
-            else if ((a.Equals("--launch", StringComparison.OrdinalIgnoreCase) || a.Equals("-l", StringComparison.OrdinalIgnoreCase)) && i + 1 < args.Length)
+            else if ((arg.Equals("--launch", StringComparison.OrdinalIgnoreCase) || arg.Equals("-l", StringComparison.OrdinalIgnoreCase)) && i + 1 < args.Length)
             {
                 launchTarget = args[++i];
             }
-            else if (a.Equals("--silent", StringComparison.OrdinalIgnoreCase))
+            else if (arg.Equals("--silent", StringComparison.OrdinalIgnoreCase))
             {
                 silentMode = true;
             }
@@ -78,7 +78,7 @@ static class Program
     {
         try
         {
-            var manager = new TorvoNex.Update.Services.UpdateManager();
+            var manager = new UpdateManager();
             await manager.WaitForProcessExitAsync(pid, 15);
 
             if (!string.IsNullOrWhiteSpace(sourceDir) && System.IO.Directory.Exists(sourceDir))

@@ -196,7 +196,7 @@ public class UpdateForm : Form
             }
             else if (!string.IsNullOrWhiteSpace(_releaseUrl))
             {
-                tempZip = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"TorvoNex_Release_{System.Guid.NewGuid().ToString("N")}.zip");
+                tempZip = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"TorvoNex_Release_{Guid.NewGuid().ToString("N")}.zip");
 
                 try
                 {

@@ -273,7 +273,6 @@ public class UpdateManager
                 ZipFile.ExtractToDirectory(packagePath, stagingDir);
             }, ct);
 
-            // d. Copy files to the target directory
             // If the extracted ZIP has a single top-level folder (like "TorvoNex_v1.3..."), use that folder instead
             var effectiveSourceDir = stagingDir;
             var subDirs = Directory.GetDirectories(stagingDir);
