@@ -38,9 +38,9 @@ public static class ConfigFile
     {
         lock (Gate(path))
         {
-            var scriptDir = Path.GetDirectoryName(path);
-            if (!string.IsNullOrEmpty(scriptDir))
-                Directory.CreateDirectory(scriptDir);
+            var directory = Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(directory))
+                Directory.CreateDirectory(directory);
 
             // The temp file sits beside the target, so the move stays within one directory. A
             // fresh name per write keeps concurrent writers from sharing a temp file.
