@@ -8,10 +8,10 @@ using TorvoNex.Core.Services;
 
 namespace TorvoNex.Core.Tests;
 
-public class CoreJobTests
+public class CoreTests
 {
     [Fact]
-    public void Job4_PacketMonitorCapturesNumbersTrimsClearsAndExports()
+    public void PacketMonitorCapturesNumbersTrimsClearsAndExports()
     {
         var monitor = new PacketMonitorService { MaxPacketCount = 2 };
         var captured = new List<long>();
@@ -35,7 +35,7 @@ public class CoreJobTests
     }
 
     [Fact]
-    public void Job5_ConfigFileRoundTripsAndConcurrentWritersNeverInterleave()
+    public void ConfigFileRoundTripsAndConcurrentWritersNeverInterleave()
     {
         var path = Path.Combine(Directory.CreateTempSubdirectory("tnx-cfg").FullName, "acc", "Accounts.json");
         ConfigFile.WriteAllText(path, "{\"Name\":\"ünïcode\"}");
@@ -56,7 +56,7 @@ public class CoreJobTests
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void Job6_ByteBuffersRoundTripEveryTypeInBothByteOrders(bool bigEndian)
+    public void ByteBuffersRoundTripEveryTypeInBothByteOrders(bool bigEndian)
     {
         var w = new ByteBufferWriter(bigEndian);
         w.WriteByte(0xFE); w.WriteSByte(-5); w.WriteBool(true); w.WriteShort(-2); w.WriteUShort(65534);
@@ -76,7 +76,7 @@ public class CoreJobTests
     }
 
     [Fact]
-    public void Job6_ShortBufferThrowsAndKeepsPosition()
+    public void ShortBufferThrowsAndKeepsPosition()
     {
         var r = new ByteBufferReader([0, 1, 2]);
         Assert.Throws<EndOfStreamException>(() => r.ReadInt());
@@ -92,7 +92,7 @@ public class CoreJobTests
     [InlineData("v2.e30.AAAA", "Expected version 'v1'")]
     [InlineData("v1.a.AAAA", "Corrupted ticket base64")]
     [InlineData("v1.eyJ1bmFtZSI6ImFsaWNlIiwiZXhwIjo5OTk5OTk5OTk5fQ.AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA", "forged")]
-    public void Job7_VerifierRejectsBadTickets(string token, string error)
+    public void VerifierRejectsBadTickets(string token, string error)
     {
         var result = AuthTokenVerifier.VerifyTicket(token, "HWID", "alice");
         Assert.False(result.Success);
@@ -108,7 +108,7 @@ public class CoreJobTests
     [InlineData(true, 30, true, "+30", false)]   // server says expired
     [InlineData(true, 30, false, "-1", true)]    // server flag wins over a past date
     [InlineData(true, 30, null, "-1", false)]    // past date
-    public void Job7_SubscriptionRules(bool active, int days, bool? serverExpired, string? expDays, bool pro)
+    public void SubscriptionRules(bool active, int days, bool? serverExpired, string? expDays, bool pro)
     {
         var ticket = new VerifiedSecurityTicket
         {
@@ -125,7 +125,7 @@ public class CoreJobTests
     }
 
     [Fact]
-    public void Job7_LicenseStaysOnFreeTierWithoutAVerifiedTicket()
+    public void LicenseStaysOnFreeTierWithoutAVerifiedTicket()
     {
         LicenseService.Instance.Refresh();
         Assert.Null(AuthService.Instance.VerifiedTicket);

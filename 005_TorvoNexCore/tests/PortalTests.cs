@@ -63,10 +63,10 @@ public sealed class PortalFixture : IDisposable
     public void Dispose() => _server.Kill(entireProcessTree: true);
 }
 
-public class PortalJobTests(PortalFixture portal) : IClassFixture<PortalFixture>
+public class PortalTests(PortalFixture portal) : IClassFixture<PortalFixture>
 {
     [Fact]
-    public async Task Job1_LoginIsRefusedWithStatusAndMessage_OrStatus0WhenNothingListens()
+    public async Task LoginIsRefusedWithStatusAndMessage_OrStatus0WhenNothingListens()
     {
         AuthService.Instance.BaseUrl = portal.Url;
         var refused = await AuthService.Instance.LoginAsync("alice", "secret", AppUpdateService.GetCurrentVersion(), "en");
@@ -83,7 +83,7 @@ public class PortalJobTests(PortalFixture portal) : IClassFixture<PortalFixture>
     }
 
     [Fact]
-    public async Task Job2_HeartbeatAndHwidCallsAreRefused()
+    public async Task HeartbeatAndHwidCallsAreRefused()
     {
         using var heartbeat = new HeartbeatService { BaseUrl = portal.Url };
         var failedEvents = 0;
@@ -100,7 +100,7 @@ public class PortalJobTests(PortalFixture portal) : IClassFixture<PortalFixture>
     }
 
     [Fact]
-    public async Task Job3_UpdateFoundDownloadedStagedAndAppliedByTheUpdater()
+    public async Task UpdateFoundDownloadedStagedAndAppliedByTheUpdater()
     {
         var info = await AppUpdateService.Instance.CheckForUpdatesAsync(currentVersionOverride: "1.0.0");
         Assert.True(info.IsUpdateAvailable);
