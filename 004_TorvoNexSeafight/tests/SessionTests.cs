@@ -99,7 +99,6 @@ public class SessionTests
         damage = new ShipPointStub { hitpoint = hp, voodoo = voodoo },
     };
 
-    // Job 1
     [Fact]
     public void Start_LaunchesGameClientWithUserDirAndPorts_AndRemovalEndsIt()
     {
@@ -118,7 +117,6 @@ public class SessionTests
         Assert.False(s.Client.IsInitialized);
     }
 
-    // Job 2
     [Fact]
     public void ReceivedFrames_UpdateSessionState_RaiseEvents_AndReachThePacketMonitor()
     {
@@ -153,7 +151,6 @@ public class SessionTests
         PacketMonitorService.Instance.IsCapturing = false;
     }
 
-    // Job 3
     [Fact]
     public void QuestRequests_AreSent_ReplyClearsPending_NoReplyTimesOut()
     {
@@ -180,7 +177,6 @@ public class SessionTests
         Assert.Equal([1, 2, 3], s.Sent(3).Cast<QuestRequestMessage>().Select(m => m.questId));
     }
 
-    // Job 4
     [Fact]
     public void Navigation_FollowsFindPathSteps_AndAppliesTargetPresetOnArrival()
     {
@@ -225,7 +221,6 @@ public class SessionTests
         Assert.Equal(expected, sent);
     }
 
-    // Job 5
     [Fact]
     public void NpcHitsAndRemoval_MakeFightRecord_AndDealtDamageAverage()
     {
@@ -245,7 +240,6 @@ public class SessionTests
         Assert.False(s.Client.AttackManager.IsAttacking);
     }
 
-    // Job 6
     [Fact]
     public void ManagerSettings_SurviveSaveAndReload()
     {
