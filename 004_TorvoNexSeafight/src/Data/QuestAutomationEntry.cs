@@ -295,6 +295,6 @@ public class QuestAutomationEntry : INotifyPropertyChanged
     /// Starts with the same disabled text as the initial Status, so both agree before the first
     /// assignment.
     /// </summary>
-    private string _statusDescription = S.QuestAutomationEntry.Status_Disabled;
-    private LocalizedText _status = new(S.QuestAutomationEntry.State_Disabled, S.QuestAutomationEntry.Status_Disabled);
+    private string _statusDescription = LocalizedStrings.QuestAutomationEntry.Status_Disabled;
+    private LocalizedText _status = new(LocalizedStrings.QuestAutomationEntry.State_Disabled, LocalizedStrings.QuestAutomationEntry.Status_Disabled);
 }

@@ -66,18 +66,18 @@ public class QuestManager : IHasConfigs, IListensPackets
         foreach (QuestAutomationEntry a in Automations.Where(a => a.IsEnabled))
         {
             if (a.GiverMapMode == QuestGiverMapMode.Manual)
-                Add(WorldMapDefinitions.GetStaticMapCell(a.TargetMapId)?.mapName, S.QuestManager.State_MapRoleGiver, S.QuestManager.Status_MapRoleGiver);
+                Add(WorldMapDefinitions.GetStaticMapCell(a.TargetMapId)?.mapName, LocalizedStrings.QuestManager.State_MapRoleGiver, LocalizedStrings.QuestManager.Status_MapRoleGiver);
             if (a.ExecutionMapId is short exec)
-                Add(WorldMapDefinitions.GetStaticMapCell(exec)?.mapName, S.QuestManager.State_MapRoleExecution, S.QuestManager.Status_MapRoleExecution);
+                Add(WorldMapDefinitions.GetStaticMapCell(exec)?.mapName, LocalizedStrings.QuestManager.State_MapRoleExecution, LocalizedStrings.QuestManager.Status_MapRoleExecution);
         }
 
         foreach (QuestView q in _quests.Values.Where(q => q.State == QuestStates.Active))
         {
             foreach (var marker in _markers.Where(m => m.Key.questId == q.Id))
-                Add(ResolveMapName(marker.Value.mapId), S.QuestManager.State_MapRoleTarget, S.QuestManager.Status_MapRoleTarget);
+                Add(ResolveMapName(marker.Value.mapId), LocalizedStrings.QuestManager.State_MapRoleTarget, LocalizedStrings.QuestManager.Status_MapRoleTarget);
             foreach (QuestConditionStub c in q.Conditions)
                 if (QuestMapConditionValues.Parse(c) is { } map)
-                    Add(WorldMapDefinitions.GetStaticMapCell(map.MapId)?.mapName, S.QuestManager.State_MapRoleTarget, S.QuestManager.Status_MapRoleTarget);
+                    Add(WorldMapDefinitions.GetStaticMapCell(map.MapId)?.mapName, LocalizedStrings.QuestManager.State_MapRoleTarget, LocalizedStrings.QuestManager.Status_MapRoleTarget);
         }
 
         return labels;

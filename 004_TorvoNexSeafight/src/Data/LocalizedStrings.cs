@@ -4,7 +4,7 @@ namespace TorvoNex.Seafight.Data;
 /// Localization keys (State_*) and their fallback texts (Status_*), grouped by the class that
 /// uses them.
 /// </summary>
-public static class S
+public static class LocalizedStrings
 {
     public static class QuestAutomationEntry
     {
