@@ -10,7 +10,7 @@ namespace TorvoNex.Seafight.Clients;
 /// <summary>
 /// Manages the lifecycle of the Seafight game-client child process (GLClient.exe).
 ///
-/// The process is started with the data argument and the sender/receiver ports on the
+/// The process is started with the user folder and the sender/receiver ports on the
 /// command line; the ports are also passed as environment variables.
 /// </summary>
 public class ClientGameProcess : IDisposable
@@ -64,15 +64,15 @@ public class ClientGameProcess : IDisposable
 
     /// <summary>
     /// Starts GLClient.exe from <paramref name="clientPath"/>.
-    /// The data argument and the ports are passed as command-line arguments, and the ports
+    /// The user folder and the ports are passed as command-line arguments, and the ports
     /// are also set as environment variables of the new process.
     /// </summary>
     /// <param name="clientPath">Directory that contains GLClient.exe.</param>
-    /// <param name="dataArg">Data argument string passed on the command line.</param>
+    /// <param name="userDir">Game data folder passed on the command line as -userDir.</param>
     /// <param name="senderPort">Sender port passed to the client.</param>
     /// <param name="receiverPort">Receiver port passed to the client.</param>
     /// <param name="hideWindowAtStart">Launch minimized so the game window does not flash.</param>
-    public bool Start(string clientPath, string dataArg, int senderPort, int receiverPort,
+    public bool Start(string clientPath, string userDir, int senderPort, int receiverPort,
         bool hideWindowAtStart = true)
     {
         try
@@ -89,7 +89,7 @@ public class ClientGameProcess : IDisposable
             var startInfo = new ProcessStartInfo
             {
                 FileName              = exePath,
-                Arguments             = $"-userDir \"{dataArg}\" -senderPort {senderPort} -receiverPort {receiverPort}",
+                Arguments             = $"-userDir \"{userDir}\" -senderPort {senderPort} -receiverPort {receiverPort}",
                 WindowStyle           = hideWindowAtStart ? ProcessWindowStyle.Minimized : ProcessWindowStyle.Normal,
                 EnvironmentVariables  =
                 {
