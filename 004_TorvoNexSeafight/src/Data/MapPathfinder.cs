@@ -247,7 +247,7 @@ public static class MapPathfinder
 
         Dictionary<string, List<WorldMapEntry>> graph = start.IsAtlantis ? AtlantisGraph : OverworldGraph;
 
-        bool AllowPathMap(WorldMapEntry candidate, bool allowSafeHaven)
+        bool AllowPathMap(WorldMapEntry candidate, bool avoidSafeHavens)
         {
             if (isAccessible != null && !isAccessible(candidate.Name))
                 return false;
@@ -255,9 +255,9 @@ public static class MapPathfinder
             if (candidate.IsDivineHaven)
                 return false;
 
-            // The flag name reads inverted. When it is true, Safe Havens are rejected unless they
+            // When avoidSafeHavens is true, Safe Havens are rejected unless they
             // are the start or target. When it is false, they pass.
-            return !allowSafeHaven ||
+            return !avoidSafeHavens ||
                    !candidate.IsSafeHaven ||
                    string.Equals(candidate.Name, start.Name, StringComparison.OrdinalIgnoreCase) ||
                    string.Equals(candidate.Name, target.Name, StringComparison.OrdinalIgnoreCase);
@@ -266,7 +266,7 @@ public static class MapPathfinder
         // Breadth-first hop counts from source over allowed maps. Unreachable maps are absent from
         // the result. Edges are symmetric, so a run from the target gives the remaining distance
         // to it.
-        Dictionary<string, int> BuildDistances(WorldMapEntry source, bool allowSafeHaven)
+        Dictionary<string, int> BuildDistances(WorldMapEntry source, bool avoidSafeHavens)
         {
             var distances = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase) { [source.Name] = 0 };
             var queue = new Queue<string>();
@@ -280,7 +280,7 @@ public static class MapPathfinder
 
                 foreach (WorldMapEntry candidate in neighbors)
                 {
-                    if (!AllowPathMap(candidate, allowSafeHaven) || distances.ContainsKey(candidate.Name))
+                    if (!AllowPathMap(candidate, avoidSafeHavens) || distances.ContainsKey(candidate.Name))
                         continue;
 
                     distances[candidate.Name] = distances[name] + 1;
@@ -291,7 +291,7 @@ public static class MapPathfinder
             return distances;
         }
 
-        List<string> BuildPath(bool allowSafeHaven)
+        List<string> BuildPath(bool avoidSafeHavens)
         {
             if (!preferDiagonalRoute)
             {
@@ -322,7 +322,7 @@ public static class MapPathfinder
                     // order.
                     foreach (WorldMapEntry candidate in graph[name])
                     {
-                        if (!AllowPathMap(candidate, allowSafeHaven) || !visited.Add(candidate.Name))
+                        if (!AllowPathMap(candidate, avoidSafeHavens) || !visited.Add(candidate.Name))
                             continue;
 
                         previous[candidate.Name] = name;
@@ -335,11 +335,11 @@ public static class MapPathfinder
 
             // The diagonal mode only picks among shortest routes. The edge count from this pass is
             // the fixed length every candidate must match.
-            Dictionary<string, int> distancesFromStart = BuildDistances(start, allowSafeHaven);
+            Dictionary<string, int> distancesFromStart = BuildDistances(start, avoidSafeHavens);
             if (!distancesFromStart.TryGetValue(target.Name, out int shortestEdgeCount))
                 return null;
 
-            Dictionary<string, int> distancesToTarget = BuildDistances(target, allowSafeHaven);
+            Dictionary<string, int> distancesToTarget = BuildDistances(target, avoidSafeHavens);
             // A state is a map plus how it was entered: 0 for the start, 1 for a row change, 2 for
             // a column change. Edges counts direction changes, not hops.
             var states = new Dictionary<(string Name, int Orientation), (int Edges, long Cost, (string Name, int Orientation)? Previous)>();
@@ -354,12 +354,12 @@ public static class MapPathfinder
                 foreach (KeyValuePair<(string Name, int Orientation), (int Edges, long Cost, (string Name, int Orientation)? Previous)> state in
                          states.Where(state => distancesFromStart.TryGetValue(state.Key.Name, out int stateDistance) && stateDistance == distance).ToList())
                 {
-                    WorldMapEntry candidate = GetEntry(state.Key.Name);
+                    WorldMapEntry stateMap = GetEntry(state.Key.Name);
                     foreach (WorldMapEntry neighbor in graph[state.Key.Name])
                     {
                         // Only neighbours one layer further out that still lie on some shortest
                         // route to the target are kept.
-                        if (!AllowPathMap(neighbor, allowSafeHaven) ||
+                        if (!AllowPathMap(neighbor, avoidSafeHavens) ||
                             !distancesFromStart.TryGetValue(neighbor.Name, out int neighborDistance) ||
                             neighborDistance != distance + 1 ||
                             !distancesToTarget.TryGetValue(neighbor.Name, out int neighborRemaining) ||
@@ -368,7 +368,7 @@ public static class MapPathfinder
                             continue;
                         }
 
-                        int orientation = neighbor.Row != candidate.Row ? 1 : 2;
+                        int orientation = neighbor.Row != stateMap.Row ? 1 : 2;
                         int penalty = state.Key.Orientation == 0 || state.Key.Orientation == orientation ? 0 : 1;
                         int nextEdges = state.Value.Edges + penalty;
                         int neighborRowDelta = neighbor.Row - start.Row;
