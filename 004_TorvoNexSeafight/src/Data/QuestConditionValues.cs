@@ -44,12 +44,12 @@ public sealed record QuestConditionValues(
                 return null;
 
             // One value may hold several ids. For example, "[12, 7;12]" yields 12 and 7.
-            var separators = targetText.Split(new[] { ',', ';', ' ', '\t', '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+            var tokens = targetText.Split(new[] { ',', ';', ' ', '\t', '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
 
-            foreach (var separator in separators)
+            foreach (var token in tokens)
             {
                 // A false target is worse than an unavailable lock. Reject invalid entries as a whole.
-                if (!int.TryParse(separator, NumberStyles.Integer, CultureInfo.InvariantCulture, out var targetId)
+                if (!int.TryParse(token, NumberStyles.Integer, CultureInfo.InvariantCulture, out var targetId)
                     || targetId <= 0)
                 {
                     return null;

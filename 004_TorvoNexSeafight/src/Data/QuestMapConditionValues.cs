@@ -17,18 +17,18 @@ public sealed record QuestMapConditionValues(int MapId)
     {
         if (condition.type != QuestConditionTypeIDs.MAP) return null;
 
-        string[]? v = condition.values;
-        if (v == null || v.Length == 0) return null;
+        string[]? values = condition.values;
+        if (values == null || values.Length == 0) return null;
 
         // A positive values[0] wins; a zero, negative or non-numeric values[0] falls through to
         // values[2].
-        if (int.TryParse(v[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out int legacyId) && legacyId > 0)
+        if (int.TryParse(values[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out int legacyId) && legacyId > 0)
             return new QuestMapConditionValues(legacyId);
 
         // values[2] is read only when at least three entries exist; a non-positive id there yields
         // null.
-        if (v.Length >= 3 &&
-            int.TryParse(v[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out int mapId) &&
+        if (values.Length >= 3 &&
+            int.TryParse(values[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out int mapId) &&
             mapId > 0)
         {
             return new QuestMapConditionValues(mapId);
