@@ -147,18 +147,18 @@ public class TranslationManager
 	/// Resolve a single value - if it looks like a resource ID (has ! or dots), look it up in translations
 	/// Otherwise return the value as-is
 	/// </summary>
-	public string ResolveValue(string val)
+	public string ResolveValue(string value)
 	{
 		// Null or empty input gives "" rather than null. Lookup order: the '!' form with the
 		// prefix, then without it, then the value as-is, then with "seafight." added, and finally
 		// the raw value. The first non-blank hit is used.
-		if (string.IsNullOrEmpty(val))
+		if (string.IsNullOrEmpty(value))
 			return string.Empty;
 
 		// Check if this is a compound key with ! separator: collection!attr
-		if (val.Contains('!'))
+		if (value.Contains('!'))
 		{
-			var dottedKey = val.Replace('!', '.');
+			var dottedKey = value.Replace('!', '.');
 			if (!dottedKey.StartsWith("seafight.", StringComparison.OrdinalIgnoreCase))
 				dottedKey = "seafight." + dottedKey;
 
@@ -166,20 +166,20 @@ public class TranslationManager
 				return ResolveReferences(text);
 
 			// Try the dotted form without the prefix.
-			var bangKey = val.Replace('!', '.');
+			var bangKey = value.Replace('!', '.');
 			if (Translations.TryGetValue(bangKey, out text) && !string.IsNullOrWhiteSpace(text))
 				return ResolveReferences(text);
 		}
 
 		// Check if it's a translation key — try as-is, then with seafight. prefix
-		if (Translations.TryGetValue(val, out string translation) && !string.IsNullOrWhiteSpace(translation))
+		if (Translations.TryGetValue(value, out string translation) && !string.IsNullOrWhiteSpace(translation))
 			return ResolveReferences(translation);
-		if (!val.StartsWith("seafight.", StringComparison.OrdinalIgnoreCase) &&
-			Translations.TryGetValue("seafight." + val, out string prefixed) && !string.IsNullOrWhiteSpace(prefixed))
+		if (!value.StartsWith("seafight.", StringComparison.OrdinalIgnoreCase) &&
+			Translations.TryGetValue("seafight." + value, out string prefixed) && !string.IsNullOrWhiteSpace(prefixed))
 			return ResolveReferences(prefixed);
 
 		// Otherwise return value as-is
-		return ResolveReferences(val);
+		return ResolveReferences(value);
 	}
 
 	/// <summary>
@@ -382,7 +382,7 @@ public class TranslationManager
 		// Only quest items take this shortcut. Its result is not cached and has the same "name
 		// (#id)" shape as GetItemTranslation.
 		if (categoryType == InventoryItemTypes.QUESTITEMS
-			&& Translations.TryGetValue(key, out var qt) && !string.IsNullOrWhiteSpace(qt))
+			&& Translations.TryGetValue(key, out var questItemName) && !string.IsNullOrWhiteSpace(questItemName))
 			return $"{ResolveValue(key)} (#{itemId})";
 
 		// No quest-item translation; route through the normal item lookup.
@@ -1005,15 +1005,15 @@ public class TranslationManager
 		}
 
 		// Final heuristic search
-		var suffix1 = "." + itemId.ToString();
+		var dotSuffix = "." + itemId.ToString();
 		// The separator in the suffix keeps id 5 from matching keys that end in "15". A key also
 		// has to contain one of the group names. The first such key in table order wins, and a
 		// blank value moves on to the next key.
-		var suffix2 = "-" + itemId.ToString();
+		var dashSuffix = "-" + itemId.ToString();
 		foreach (var kvp in Translations)
 		{
 			var key = kvp.Key;
-			if (key.EndsWith(suffix1, StringComparison.Ordinal) || key.EndsWith(suffix2, StringComparison.Ordinal))
+			if (key.EndsWith(dotSuffix, StringComparison.Ordinal) || key.EndsWith(dashSuffix, StringComparison.Ordinal))
 			{
 				for (int i = 0; i < groupNames.Length; i++)
 				{
