@@ -898,25 +898,25 @@ public static class WorldMapDefinitions
     /// </summary>
     static WorldMapDefinitions()
     {
-        // Initialize Static Static Map Cells
-        foreach (var sm in StaticMaps)
+        // Initialize Static Map Cells
+        foreach (var cell in StaticMaps)
         {
             // Indexer assignment rather than Add, so a repeated id overwrites instead of throwing.
-            StaticMapCellsById[sm.mapId] = sm;
+            StaticMapCellsById[cell.mapId] = cell;
             // A cell with a null mapName would throw here and fail the whole type initializer.
-            StaticMapCellsByName[sm.mapName] = sm;
+            StaticMapCellsByName[cell.mapName] = cell;
         }
 
-        foreach (var sm in StaticAtlantisMaps)
+        foreach (var cell in StaticAtlantisMaps)
         {
-            StaticMapCellsById[sm.mapId] = sm;
-            StaticMapCellsByName[sm.mapName] = sm;
+            StaticMapCellsById[cell.mapId] = cell;
+            StaticMapCellsByName[cell.mapName] = cell;
         }
 
-        foreach (var sm in StaticRaidMaps)
+        foreach (var cell in StaticRaidMaps)
         {
-            StaticMapCellsById[sm.mapId] = sm;
-            StaticMapCellsByName[sm.mapName] = sm;
+            StaticMapCellsById[cell.mapId] = cell;
+            StaticMapCellsByName[cell.mapName] = cell;
         }
 
         // Must come after all three loops; a cell not yet loaded would leave its neighbours' ids
@@ -1150,8 +1150,8 @@ public static class WorldMapDefinitions
             {
                 // Inventory entries are keyed by item id alone within a category; the item type in
                 // the key is not compared.
-                if (cat.Value.TryGetValue((int) cell.requiredItem.Id, out var amt))
-                    found += amt;
+                if (cat.Value.TryGetValue(cell.requiredItem.Id, out var amount))
+                    found += amount;
             }
         }
 
