@@ -420,7 +420,7 @@ namespace TorvoNex.App.Pages
                         // Otherwise an item requirement is reported. The level reason is then used
                         // with a current level of 0. An inaccessible map that matches none of
                         // these gets no lock line.
-                        if (currentLevel > 0 && reqLevel > 0 && reqLevel > (int)currentLevel)
+                        if (currentLevel > 0 && reqLevel > 0 && reqLevel > currentLevel)
                         {
                             lockInfo = string.Format(LocalizationManager.GetString("Map_LevelLocked", "\n🔒 Kilitli - Seviye {0} Gerekli (Mevcut Seviye: {1})"), reqLevel, currentLevel);
                         }

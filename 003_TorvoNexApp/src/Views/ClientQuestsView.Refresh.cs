@@ -119,32 +119,32 @@ public sealed partial class ClientQuestsView : Grid
                 row.QuitButton.IsEnabled = _client.IsInitialized && item.Quest is not null && !item.Quest.Pending && !_quitDialogOpen;
                 AutomationProperties.SetName(row.QuitButton, Lf("Quests_Row_Quit_Name", "{0}: Görevi bırak", item.Name));
 
-                var a = item.Automation;
-                var stateText = item.Quest is not null ? StateName(item.Quest.State) : a is not null ? L(a.Status) : L("Quests_Automation", "Otomasyon");
+                var automation = item.Automation;
+                var stateText = item.Quest is not null ? StateName(item.Quest.State) : automation is not null ? L(automation.Status) : L("Quests_Automation", "Otomasyon");
                 // Row text is rewritten only when one of these fields changes. The auto-complete
                 // toggle and the quit/add buttons are outside the signature and are refreshed on
                 // every pass above.
-                var signature = $"{item.Name}|{item.Quest?.State}|{a?.IsEnabled}|{a?.State}|{a?.StatusDescription}|{a?.GiverMapMode}|{a?.TargetMapId}|{a?.TargetNpcName}|{a?.IsDaily}";
+                var signature = $"{item.Name}|{item.Quest?.State}|{automation?.IsEnabled}|{automation?.State}|{automation?.StatusDescription}|{automation?.GiverMapMode}|{automation?.TargetMapId}|{automation?.TargetNpcName}|{automation?.IsDaily}";
                 if (row.LastSignature != signature)
                 {
                     row.LastSignature = signature;
                     row.TitleText.Text = item.Name;
-                    if (a is not null)
+                    if (automation is not null)
                     {
                         row.AutomationBadge.Visibility = Visibility.Visible;
-                        var blocked = Blocked(a, item.Quest);
+                        var blocked = Blocked(automation, item.Quest);
                         // A blocked automation shows the block reason and colours instead of the
                         // accent colours.
-                        row.AutomationBadgeText.Text = blocked is null ? (a.IsDaily ? L("Quests_Badge_AutoDaily", "Oto · Günlük") : L("Quests_Badge_Auto", "Oto")) : Lf("Quests_Badge_AutoBlocked", "Oto · {0}", blocked.Value.Short);
+                        row.AutomationBadgeText.Text = blocked is null ? (automation.IsDaily ? L("Quests_Badge_AutoDaily", "Oto · Günlük") : L("Quests_Badge_Auto", "Oto")) : Lf("Quests_Badge_AutoBlocked", "Oto · {0}", blocked.Value.Short);
                         row.AutomationBadgeText.Foreground = Brush(blocked?.TextKey ?? "AccentTextFillColorPrimaryBrush");
                         row.AutomationBadge.Background = Brush(blocked?.BackgroundKey ?? "AccentFillColorTertiaryBrush");
-                        row.TargetText.Text = $"📍 {(a.GiverMapMode == QuestGiverMapMode.DivineHaven ? L("Quests_Giver_DivineHavenShort", "Divine Haven (ROK)") : a.GiverMapMode == QuestGiverMapMode.Manual && a.TargetMapId > 0 ? MapPicker.MapLabel(a.TargetMapId) : L("Quests_Giver_Auto", "Otomatik (Minimap)"))}  ·  👤 {a.TargetNpcName}";
+                        row.TargetText.Text = $"📍 {(automation.GiverMapMode == QuestGiverMapMode.DivineHaven ? L("Quests_Giver_DivineHavenShort", "Divine Haven (ROK)") : automation.GiverMapMode == QuestGiverMapMode.Manual && automation.TargetMapId > 0 ? MapPicker.MapLabel(automation.TargetMapId) : L("Quests_Giver_Auto", "Otomatik (Minimap)"))}  ·  👤 {automation.TargetNpcName}";
                         row.TargetText.Visibility = Visibility.Visible;
-                        row.SubtitleText.Text = item.Quest is not null ? L(a.Status) : $"#{a.QuestId}";
-                        row.StateBadgeText.Text = item.Quest is not null ? StateName(item.Quest.State) : L(a.Status);
+                        row.SubtitleText.Text = item.Quest is not null ? L(automation.Status) : $"#{automation.QuestId}";
+                        row.StateBadgeText.Text = item.Quest is not null ? StateName(item.Quest.State) : L(automation.Status);
                         row.StateBadgeText.Foreground = Brush(item.Quest is not null ? StateBrush(item.Quest.State) : "AccentTextFillColorPrimaryBrush");
                         row.SetActionsVisible(true);
-                        if (row.AutomationToggle.IsOn != a.IsEnabled) row.AutomationToggle.IsOn = a.IsEnabled;
+                        if (row.AutomationToggle.IsOn != automation.IsEnabled) row.AutomationToggle.IsOn = automation.IsEnabled;
                     }
                     else if (item.Quest is not null)
                     {
@@ -178,10 +178,10 @@ public sealed partial class ClientQuestsView : Grid
             // FindIndex returns -1 when nothing is selected or the selection has no automation,
             // which disables both arrows. With 3 automations and index 2 selected, up is enabled
             // and down is not.
-            var selectedAutomation = automations.FindIndex(a => a.QuestId == selectedId);
+            var selectedAutomationIndex = automations.FindIndex(a => a.QuestId == selectedId);
             _orderBar.Visibility = automations.Count > 1 ? Visibility.Visible : Visibility.Collapsed;
-            _moveUp.IsEnabled = selectedAutomation > 0;
-            _moveDown.IsEnabled = selectedAutomation >= 0 && selectedAutomation < automations.Count - 1;
+            _moveUp.IsEnabled = selectedAutomationIndex > 0;
+            _moveDown.IsEnabled = selectedAutomationIndex >= 0 && selectedAutomationIndex < automations.Count - 1;
 
             // The detail looks up all items, not just the filtered ones, so a selected quest stays
             // shown after the filter hides its row.
