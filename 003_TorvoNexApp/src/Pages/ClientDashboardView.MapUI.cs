@@ -54,10 +54,10 @@ namespace TorvoNex.App.Pages
             // The layer comes from the first entry only, so the whole route is drawn on one
             // canvas, even if later entries belong to the other layer.
             bool isAtlantis = path.PathEntries[0].IsAtlantis;
-            var docCanvas = isAtlantis ? _atlantisRouteCanvas : _surfaceRouteCanvas;
+            var routeCanvas = isAtlantis ? _atlantisRouteCanvas : _surfaceRouteCanvas;
             // When the chosen canvas is missing, the route bar is still shown with its text, but
             // no lines are drawn.
-            if (docCanvas == null) return;
+            if (routeCanvas == null) return;
 
             // Coordinates calculation
             double colWidth = isAtlantis ? 88 : 72;
@@ -95,7 +95,7 @@ namespace TorvoNex.App.Pages
             };
             // Children render in the order they are added. The glow goes first so it sits under
             // the dashed line, and the node dots, added last, sit on top.
-            docCanvas.Children.Add(backgroundLine);
+            routeCanvas.Children.Add(backgroundLine);
 
             // 2. The dashed pattern line
             var dashArray = new DoubleCollection();
@@ -115,7 +115,7 @@ namespace TorvoNex.App.Pages
                 StrokeDashArray = dashArray
             };
             
-            docCanvas.Children.Add(animatedLine);
+            routeCanvas.Children.Add(animatedLine);
 
             // Also plot the step node highlight points
             foreach (var coord in coords)
@@ -142,7 +142,7 @@ namespace TorvoNex.App.Pages
                 // 250 gets Left = 244.
                 Microsoft.UI.Xaml.Controls.Canvas.SetLeft(nodeDot, x - (nodeDot.Width / 2.0));
                 Microsoft.UI.Xaml.Controls.Canvas.SetTop(nodeDot, y - (nodeDot.Height / 2.0));
-                docCanvas.Children.Add(nodeDot);
+                routeCanvas.Children.Add(nodeDot);
             }
         }
 
