@@ -129,13 +129,13 @@ namespace TorvoNex.App.Pages
                 ToolTipService.SetToolTip(_statsDealtDamageText, string.Format(LocalizationManager.GetString("Stats_AverageDamage_Tooltip", "Aktif önayar ile verilen isabet başına ortalama hasar (can ve Voodoo birlikte). Toplam: {0:N0}. Önayar değişince sıfırlanır; her 1000 vuruşta ortalama tek vuruş olarak saklanıp sayım oradan sürer."), totalDamage));
             }
 
-            // Bars and attributes are refreshed on every stats update. TriggerPlayerUpdate can
+            // Bars and attributes are refreshed on every stats update. UpdateShipPointBars can
             // also be called by itself.
-            TriggerPlayerUpdate();
+            UpdateShipPointBars();
             RenderAmsAttributes();
         }
 
-        private void TriggerPlayerUpdate()
+        private void UpdateShipPointBars()
         {
             if (_client.PlayerData == null) return;
 
