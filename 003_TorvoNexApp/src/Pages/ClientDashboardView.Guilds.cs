@@ -191,8 +191,8 @@ namespace TorvoNex.App.Pages
                     {
                         // changedClientCount counts only started clients that received at least
                         // one entry. Clients with nothing matching are skipped silently.
-                        int clientCount = ImportDiplomacyGuildSnapshotsForClient(targetClient, targetList, allowedRoles, useTags);
-                        if (clientCount > 0)
+                        int importedCount = ImportDiplomacyGuildSnapshotsForClient(targetClient, targetList, allowedRoles, useTags);
+                        if (importedCount > 0)
                         {
                             changed = true;
                             changedClientCount++;
