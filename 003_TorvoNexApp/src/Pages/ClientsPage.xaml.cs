@@ -25,7 +25,7 @@ public sealed partial class ClientsPage : Page
   public ClientsPage()
   {
     this.InitializeComponent();
-    this.ClientTabView.TabCloseRequested += new Windows.Foundation.TypedEventHandler<TabView, TabViewTabCloseRequestedEventArgs>(this.Sender_TabCloseRequested);
+    this.ClientTabView.TabCloseRequested += new Windows.Foundation.TypedEventHandler<TabView, TabViewTabCloseRequestedEventArgs>(this.ClientTabView_TabCloseRequested);
     this.ClientTabView.SelectionChanged += (s, e) => this.UpdateActiveAccount();
     this.Loaded += (s, e) => this.UpdateActiveAccount();
     App.ClientManager.ClientAdded += new ClientManager.ClientStateChange(this.ClientManager_ClientAdded);
@@ -84,7 +84,7 @@ public sealed partial class ClientsPage : Page
     var tab = new TabViewItem
     {
       Header = account.Name,
-      Content = (client != null && client.AuthenticationData != null) ? (object)this.CreateClientDashboardView(client) : (object)this.CreateUninitializedClientView(account),
+      Content = (client != null && client.AuthenticationData != null) ? this.CreateClientDashboardView(client) : this.CreateUninitializedClientView(account),
       Tag = account
     };
     this.ClientTabView.TabItems.Add(tab);
@@ -144,7 +144,7 @@ public sealed partial class ClientsPage : Page
           // A dashboard already in the tab is detached first, as when its tab is removed.
           if (tab.Content is ClientDashboardView old)
             old.UnsubscribeClientEvents();
-          tab.Content = (object)this.CreateClientDashboardView(client);
+          tab.Content = this.CreateClientDashboardView(client);
         }
       }
     });
@@ -248,7 +248,7 @@ public sealed partial class ClientsPage : Page
     }
   }
 
-  private void Sender_TabCloseRequested(TabView sender, TabViewTabCloseRequestedEventArgs args)
+  private void ClientTabView_TabCloseRequested(TabView sender, TabViewTabCloseRequestedEventArgs args)
   {
     // Tabs without an AccountInfo tag are never closed.
     if (!(args.Tab.Tag is AccountInfo tag))
@@ -261,7 +261,7 @@ public sealed partial class ClientsPage : Page
     
     // The tab is removed before RemoveClient, so the later ClientRemoved callback finds no tab and
     // does nothing.
-    sender.TabItems.Remove((object) args.Tab);
+    sender.TabItems.Remove(args.Tab);
     this.UpdateEmptyClientsVisibility();
     App.ClientManager.RemoveClient(tag);
   }
