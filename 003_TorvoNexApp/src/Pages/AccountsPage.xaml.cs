@@ -183,7 +183,6 @@ public sealed partial class AccountsPage : Page
     /// <param name="e">Event data describing the selection change.</param>
     private void AccountsListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        _ = e;
         bool hasSelection = AccountsListView.SelectedItem is not null;
         StartClientBtn.IsEnabled = hasSelection;
         EditAccountBtn.IsEnabled = hasSelection;
@@ -195,7 +194,6 @@ public sealed partial class AccountsPage : Page
     /// </summary>
     private void AccountsListView_DoubleTapped(object sender, DoubleTappedRoutedEventArgs e)
     {
-        _ = sender; _ = e;
         if (AccountsListView.SelectedItem is TorvoNex.Core.Data.AccountInfo account)
         {
             StartClient(account);
@@ -243,7 +241,6 @@ public sealed partial class AccountsPage : Page
     /// </summary>
     private void StartClientBtn_Click(object sender, RoutedEventArgs e)
     {
-        _ = sender; _ = e;
         if (AccountsListView.SelectedItem is TorvoNex.Core.Data.AccountInfo account)
             StartClient(account);
     }
@@ -274,20 +271,17 @@ public sealed partial class AccountsPage : Page
     #region Button Click Handlers
     private async void AddAccountBtn_Click(object sender, RoutedEventArgs e)
     {
-        _ = sender; _ = e;
         await ShowAccountDialogAsync(null);
     }
 
     private async void EditAccountBtn_Click(object sender, RoutedEventArgs e)
     {
-        _ = sender; _ = e;
         if (AccountsListView.SelectedItem is TorvoNex.Core.Data.AccountInfo account)
             await ShowAccountDialogAsync(account);
     }
 
     private async void EditItemBtn_Click(object sender, RoutedEventArgs e)
     {
-        _ = sender; _ = e;
         if (sender is FrameworkElement fe && fe.DataContext is TorvoNex.Core.Data.AccountInfo account)
             await ShowAccountDialogAsync(account);
     }
@@ -453,7 +447,6 @@ public sealed partial class AccountsPage : Page
     /// <param name="e">Event data for the button click.</param>
     private void DeleteAccountBtn_Click(object sender, RoutedEventArgs e)
     {
-        _ = sender; _ = e;
         if (AccountsListView.SelectedItem is TorvoNex.Core.Data.AccountInfo account)
         {
             // Removes the same instance the ListView holds, then persists and rebinds, which also
