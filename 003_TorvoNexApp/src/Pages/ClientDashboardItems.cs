@@ -11,7 +11,7 @@ using TorvoNex.Seafight.Stubs;
 namespace TorvoNex.App.Pages;
 
 /// <summary>
-/// A preset choice in the dashboard's combo boxes. The .3 dialogs fill Preset/DisplayName, the map
+/// A preset choice in the dashboard's combo boxes. The Dialogs part fills Preset/DisplayName, the map
 /// UI's dialog Label/Value; ToString gives whichever text is set, since some combos have no
 /// DisplayMemberPath.
 /// </summary>
