@@ -24,7 +24,7 @@ public sealed partial class ClientDashboardView : Grid
     {
         // The tab is built hidden and shows only when the caller sets Visibility. It is returned
         // before any stats are filled in.
-        var animatedGrid = new Grid { Visibility = Visibility.Collapsed };
+        var tabGrid = new Grid { Visibility = Visibility.Collapsed };
         var scroller = new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollMode = ScrollMode.Enabled };
         var stack = new StackPanel { Spacing = 12 };
 
@@ -438,9 +438,9 @@ public sealed partial class ClientDashboardView : Grid
         stack.Children.Add(detailsGrid);
 
         scroller.Content = stack;
-        animatedGrid.Children.Add(scroller);
+        tabGrid.Children.Add(scroller);
 
-        return animatedGrid;
+        return tabGrid;
     }
     #endregion
 }
