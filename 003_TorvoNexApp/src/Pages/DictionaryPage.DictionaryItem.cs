@@ -28,9 +28,9 @@ public sealed class DictionaryItem
     /// an empty item.
     /// </summary>
     public long MaxHp =>
-        Entries.SelectMany(e => DictionaryPage.Hitpoints(e)).Select(v => v.Item2).DefaultIfEmpty(-1).Max();
+        Entries.SelectMany(e => DictionaryPage.Hitpoints(e)).Select(v => v.Hp).DefaultIfEmpty(-1).Max();
     public long MinHp =>
-        Entries.SelectMany(e => DictionaryPage.Hitpoints(e)).Select(v => v.Item2).DefaultIfEmpty(long.MaxValue).Min();
+        Entries.SelectMany(e => DictionaryPage.Hitpoints(e)).Select(v => v.Hp).DefaultIfEmpty(long.MaxValue).Min();
     public string HpTooltip { get; }
     public string VoodooText { get; }
     public string BoardingText { get; }
