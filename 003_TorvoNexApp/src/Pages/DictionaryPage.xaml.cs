@@ -317,10 +317,10 @@ public sealed partial class DictionaryPage : Page
                 string.Format(
                     LocalizationManager.GetString("Dictionary_Spawn_NpcDamage", "{0} vurulunca \u00e7\u0131kar"),
                     NpcNames(condition.NpcIds, nameOf)),
-            "spawn" when condition.Number is { } m =>
-                m >= 60 && m % 60 == 0
-                    ? string.Format(LocalizationManager.GetString("Dictionary_Spawn_EveryHours", "{0} saatte bir \u00e7\u0131kar"), m / 60)
-                    : string.Format(LocalizationManager.GetString("Dictionary_Spawn_EveryMinutes", "{0} dakikada bir \u00e7\u0131kar"), m),
+            "spawn" when condition.Number is { } minutes =>
+                minutes >= 60 && minutes % 60 == 0
+                    ? string.Format(LocalizationManager.GetString("Dictionary_Spawn_EveryHours", "{0} saatte bir \u00e7\u0131kar"), minutes / 60)
+                    : string.Format(LocalizationManager.GetString("Dictionary_Spawn_EveryMinutes", "{0} dakikada bir \u00e7\u0131kar"), minutes),
             "item_use" =>
                 string.Format(
                     LocalizationManager.GetString("Dictionary_Spawn_ItemUse", "Aksiyon e\u015fyas\u0131 #{0} kullan\u0131l\u0131nca \u00e7a\u011fr\u0131l\u0131r"),
