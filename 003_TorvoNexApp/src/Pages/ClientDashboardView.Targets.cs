@@ -265,7 +265,7 @@ public sealed partial class ClientDashboardView : Grid
         // A copy of the stored ids feeds the dialog, so the entry keeps its old torpedo list until
         // Save is chosen; Cancel or closing the dialog changes nothing.
         var current = (short[])(entry.TorpedoIds ?? Array.Empty<short>()).Clone();
-        ContentDialog dialog = FeatureDialogFactory.Create(EffectiveRequest,
+        ContentDialog dialog = FeatureDialogFactory.Create(DialogOwner,
             LocalizationManager.GetString("Npc_SetTorpedoes", "Torpidoları Ayarla"),
             CreateTorpedoSlotsPanel(current, out List<ComboBox> combos),
             LocalizationManager.GetString("Common_SaveAll", "Kaydet"),
