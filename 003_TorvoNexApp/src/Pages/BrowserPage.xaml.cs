@@ -364,10 +364,10 @@ namespace TorvoNex.App.Pages
                         }
 
                         // Determine the game server URL
-                        if (int.TryParse(authData.ProjectID, out int projectIdInt))
+                        if (int.TryParse(authData.ProjectID, out int projectId))
                         {
                             // GameServer stays unset when ProjectID is missing or not an integer.
-                            authData.GameServer = GetGameServerUrl(projectIdInt);
+                            authData.GameServer = GetGameServerUrl(projectId);
                         }
 
                         AppConsole.Ok($"[BrowserPage] Auth tokens extracted for '{accountInfo.Name}' (UserID: {authData.UserID}, GlobalID: {authData.GlobalID}, ProjectID: {authData.ProjectID}, Host: {authData.BaseUrl}). Initializing client...", "BROWSER");
@@ -541,9 +541,9 @@ namespace TorvoNex.App.Pages
         /// Each listed ID maps to the same host. Any other ID is placed into the pattern, for
         /// example 7 gives "game-7-ws.prod.seafight.com:443".
         /// </summary>
-        public static string GetGameServerUrl(int ProjectID)
+        public static string GetGameServerUrl(int projectId)
         {
-            switch (ProjectID)
+            switch (projectId)
             {
                 case 14:
                 case 38:
@@ -578,8 +578,8 @@ namespace TorvoNex.App.Pages
 
                 default:
                     {
-                        AppConsole.Warn($"[BrowserPage] GetGameServerUrl: Unrecognized ProjectID '{ProjectID}'. Defaulting to 'game-{ProjectID}-ws.prod.seafight.com:443'.", "WARN");
-                        return $"game-{ProjectID}-ws.prod.seafight.com:443";
+                        AppConsole.Warn($"[BrowserPage] GetGameServerUrl: Unrecognized ProjectID '{projectId}'. Defaulting to 'game-{projectId}-ws.prod.seafight.com:443'.", "WARN");
+                        return $"game-{projectId}-ws.prod.seafight.com:443";
                     }
             }
         }
