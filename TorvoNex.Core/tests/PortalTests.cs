@@ -58,7 +58,7 @@ public sealed class PortalFixture : IDisposable
         Directory.GetFiles(Path.Combine(RepoRoot, dir), file, SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
 
     private static string FindRoot(string dir) =>
-        Directory.Exists(Path.Combine(dir, "stubs")) && Directory.Exists(Path.Combine(dir, "005_TorvoNexCore")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd('/', '\\'))!);
+        Directory.Exists(Path.Combine(dir, "stubs")) && Directory.Exists(Path.Combine(dir, "TorvoNex.Core")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd('/', '\\'))!);
 
     public void Dispose() => _server.Kill(entireProcessTree: true);
 }
@@ -110,7 +110,7 @@ public class PortalTests(PortalFixture portal) : IClassFixture<PortalFixture>
         var target = Directory.CreateTempSubdirectory("tnx-target").FullName;
         File.WriteAllText(Path.Combine(target, "keep.txt"), "kept");
         var psi = new ProcessStartInfo("dotnet");
-        foreach (var arg in new[] { typeof(Program).Assembly.Location, "update", info.DownloadUrl, info.LatestVersion, target, PortalFixture.Built("001_Update/bin", "TorvoNex.Update.exe") })
+        foreach (var arg in new[] { typeof(Program).Assembly.Location, "update", info.DownloadUrl, info.LatestVersion, target, PortalFixture.Built("TorvoNex.Update/bin", "TorvoNex.Update.exe") })
             psi.ArgumentList.Add(arg);
         Process? xvfb = null;
         if (!OperatingSystem.IsWindows() && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
